@@ -1,0 +1,37 @@
+namespace NORDARIX.Properties
+{
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "10.0.0.0")]
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase
+    {
+
+        /// <summary>
+        /// Every caller shares one instance.
+        /// </summary>
+        public static Settings Default
+        {
+            get
+            {
+                return defaultInstance;
+            }
+        }
+
+        public Settings()
+        {
+        }
+
+        private void SettingChangingEventHandler(object sender, global::System.Configuration.SettingChangingEventArgs e)
+        {
+        }
+
+        private void SettingsSavingEventHandler(object sender, global::System.ComponentModel.CancelEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Synchronized wraps the instance so that reads and writes from several threads are
+        /// serialized.
+        /// </summary>
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+    }
+}
