@@ -30,7 +30,7 @@ namespace NORDARIX
         /// </summary>
         internal string ObterCaminhoBase() {
             string caminhoDestino = configuracoes.CaminhoBaseDados;
-            if (!string.IsNullOrEmpty(caminhoDestino))
+            if (string.IsNullOrEmpty(caminhoDestino))
                 caminhoDestino = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             return Util.PutSlash(caminhoDestino) + parametros.NumeroSerie + ".xml";
         }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Reflection;
 using NORDARIX.Modelo;
 using NORDARIX.Exceptions;
+using NORDARIX.Protocolo;
 
 namespace NORDARIX.AFDFile
 {

@@ -1,5 +1,4 @@
 using System;
-using FENVARIA.Compartilhados.Util;
 
 namespace NORDARIX.Exceptions
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using FENVARIA.Compartilhados.Dominio;
 
 
 namespace NORDARIX.Modelo

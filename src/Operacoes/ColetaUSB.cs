@@ -6,7 +6,6 @@ using NORDARIX.Exceptions;
 using NORDARIX.Modelo;
 using NORDARIX.GB;
 using System.Windows.Forms;
-using SwitchCV;
 using System.Reflection;
 
 namespace NORDARIX.Operacoes

@@ -13,7 +13,7 @@ namespace NORDARIX.Operacoes
 {
     class GerenciamentoBiometrico : FormComunicador, IGerenciamentoBiometrico
     {
-        private RegistroFuncionarioBio regFuncionario;
+        private RegistroFuncionarioBio regFuncionario = new RegistroFuncionarioBio();
         private List<Funcionario> listaFuncionariosBiometricos;
         private int totalDigitais;
         private int totalResponsaveis;

@@ -37,13 +37,13 @@ namespace NORDARIX.Operacoes
             if (MetodosExportados.UCBioAPI_EnumerateDevice(0, &numDevices, &deviceName, &deviceInfoEx) != 0)
             {
                 // o dispositivo não foi encontrado
-                return RetornoDefs.RETORNO_ERRO_SENSOR_NAO_ENCONTRADO;
+                return RetornoDefs.ERRO_LEITOR_BIO_USB_NAO_ENCONTRADO;
             }
 
             if (MetodosExportados.UCBioAPI_OpenDevice(0, 0) != 0)
             {
                 // o dispositivo não foi aberto
-                return RetornoDefs.RETORNO_ERRO_ABRIR_SENSOR;
+                return RetornoDefs.ERRO_FALHA_CONECTAR_LEITOR_BIO_USB;
             }
 
             uint captureHandle = 0;
@@ -55,7 +55,7 @@ namespace NORDARIX.Operacoes
                 if ( MetodosExportados.UCBioAPI_Enroll(0, &resultado, &captureHandle, &resultado, 0, null, new VirdiDefinicoes.WINDOW_OPTION()) != 0)
                 {
                     // erro durante a operação de captura da digital
-                    return RetornoDefs.RETORNO_ERRO_OPERACAO_CAPTURA_DIGITAL;
+                    return RetornoDefs.ERRO_NENHUMA_DIGITAL_CAPTURADA;
                 }
             }
             else
@@ -65,14 +65,14 @@ namespace NORDARIX.Operacoes
                 if (MetodosExportados.UCBioAPI_Capture(0, 0, &captureHandle, timeOutSeg, &resultado, &windowoption) != 0)
                 {
                     // erro durante a operação de captura da digital
-                    return RetornoDefs.RETORNO_ERRO_OPERACAO_CAPTURA_DIGITAL;
+                    return RetornoDefs.ERRO_NENHUMA_DIGITAL_CAPTURADA;
                 }
             }
 
             VirdiDefinicoes.FIR_TEXTENCODE_ex fir = new VirdiDefinicoes.FIR_TEXTENCODE_ex();
             if (MetodosExportados.UCBioAPI_GetTextFIRFromHandle(captureHandle, &fir, 0) != 0)
             {
-                return RetornoDefs.RETORNO_ERRO_CONVERTER_TO_FIR;
+                return RetornoDefs.ERRO_FALHA_AO_GERAR_DIGITAL;
             }
             String strFinger = System.Runtime.InteropServices.Marshal.PtrToStringUni((IntPtr)fir.TextFIR);
             // converte a digital de Base64 para Binário

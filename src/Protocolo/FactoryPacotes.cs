@@ -16,10 +16,8 @@ using Org.BouncyCastle.Utilities;
 using Org.BouncyCastle.X509;
 using NORDARIX.Exceptions;
 using NORDARIX.Modelo;
-using SwitchCV;
 using System.Text.RegularExpressions;
 using NORDARIX.GB;
-using NORDARIX.Operacoes.Imagem;
 
 namespace NORDARIX.Protocolo
 {

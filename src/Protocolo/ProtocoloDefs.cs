@@ -235,3 +235,27 @@ namespace NORDARIX.Protocolo
 
    }
 }
+
+namespace NORDARIX.Protocolo
+{
+   /// <summary>
+   /// Posições dos campos dentro de um pacote do protocolo.
+   /// </summary>
+   static class PosicoesProtocolo
+   {
+      public const short POS_COMMAND = 1;
+   }
+
+   /// <summary>
+   /// Códigos de comando do protocolo e tamanho do registro de digital na memória do REP.
+   /// </summary>
+   enum emConstantes
+   {
+      LOGIN = 1,
+      LER_DIGITAIS = 0x22,
+      OBTER_CHAVE_PUBLICA = 0x23,
+      SET_DIGITAL_FUNC = 0x24,
+      SET_DIGITAL_RESP = 0x25,
+      TAMANHO_REGISTRO_DIGITAL = 500
+   }
+}

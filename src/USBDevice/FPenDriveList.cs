@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using NORDARIX.Module.IntegracaoDLL;
 
 namespace NORDARIX.USBDevice
 {

@@ -1,0 +1,20 @@
+// STAND-IN: a time clock (REP) for this library's jobs; see Relogio.cs.
+// Usage: RelogioREP.exe [state file] [port]; it listens on 127.0.0.1 (default port 5151).
+using System;
+
+namespace RelogioREP
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            string arquivo = args.Length > 0 ? args[0] : "relogio.txt";
+            int porta = args.Length > 1 ? int.Parse(args[1]) : 5151;
+            Relogio relogio = new Relogio(Estado.Carregar(arquivo), porta);
+            relogio.Iniciar();
+            Console.WriteLine("Relógio (stand-in) nº {0} em 127.0.0.1:{1}. Enter encerra.", relogio.Estado.NumeroSerie, relogio.Porta);
+            Console.ReadLine();
+            relogio.Parar();
+        }
+    }
+}
