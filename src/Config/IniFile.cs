@@ -45,7 +45,7 @@ namespace NORDARIX
             int indice = LocalizarChave(linhas.ToArray(), secao, chave);
             if (indice >= 0)
             {
-                linhas[indice] = chave + "=" + valor;
+                linhas[indice] = linhas[indice].Substring(0, linhas[indice].IndexOf('=') + 1) + valor;
             }
             else
             {

@@ -28,7 +28,8 @@ namespace RelogioREP
     /// EMPREGADOR=type (1 CNPJ, 2 CPF);CPF/CNPJ;CEI;company name;work place;
     /// FUNCIONARIO=badge;PIS;name;SIM|NAO[;fingerprint...] (each the Base64 of a 500-byte record);
     /// RESPONSAVEL=CPF[;fingerprint]; MARCACAO=PIS;dd/MM/yyyy HH:mm;
-    /// BOBINA=printed lines;printed receipts;roll length. '#' starts a comment.
+    /// BOBINA=printed lines;printed receipts;roll length; RELOGIO=dd/MM/yyyy HH:mm, the clock's
+    /// date and time at start (default: the computer's). '#' starts a comment.
     /// </summary>
     public class Estado
     {
@@ -49,6 +50,7 @@ namespace RelogioREP
         public uint LinhasImpressas;
         public uint ComprovantesImpressos;
         public uint TamanhoBobina;
+        public DateTime? DataHoraInicial;
         public Dictionary<byte, byte[]> Configuracoes = new Dictionary<byte, byte[]>();
         private ushort proximaDigital = 1;
 
@@ -92,6 +94,9 @@ namespace RelogioREP
                         break;
                     case "MARCACAO":
                         estado.Marcacoes.Add(new Marcacao { Pis = campos[0].PadLeft(12, '0'), DataHora = DateTime.ParseExact(campos[1], "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture) });
+                        break;
+                    case "RELOGIO":
+                        estado.DataHoraInicial = DateTime.ParseExact(campos[0], "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture);
                         break;
                     case "BOBINA":
                         estado.LinhasImpressas = uint.Parse(campos[0]);

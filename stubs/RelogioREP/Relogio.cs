@@ -49,7 +49,7 @@ namespace RelogioREP
         private readonly TcpListener servidor;
         private readonly DateTime inicio;
         private readonly string chavePublica;
-        private TimeSpan ajusteRelogio = TimeSpan.Zero;
+        private TimeSpan ajusteRelogio;
         private int falhasLogin;
 
         public Relogio(Estado estado, int porta)
@@ -60,12 +60,19 @@ namespace RelogioREP
             gerador.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
             AsymmetricCipherKeyPair par = gerador.GenerateKeyPair();
             chavePublica = Convert.ToBase64String(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(par.Public).GetEncoded());
-            inicio = DateTime.Now;
+            // The clock's time at start; the employer's MRP record carries it.
+            inicio = estado.DataHoraInicial ?? DateTime.Now;
+            ajusteRelogio = inicio - DateTime.Now;
         }
 
         public Estado Estado
         {
             get { return estado; }
+        }
+
+        public string ChavePublica
+        {
+            get { return chavePublica; }
         }
 
         public int Porta
