@@ -10,9 +10,12 @@ namespace NORDARIX.Tests
     /// </summary>
     public static class Janelas
     {
-        public static Timer Responder(params Func<bool>[] passos)
+        public static void Responder(params Func<bool>[] passos)
         {
             Timer timer = new Timer { Interval = 100 };
+            // A window that no step expects (an error message, say) would hold the test for ever:
+            // after 20 s every open window is closed, so that the test ends and fails.
+            Timer vigia = new Timer { Interval = 20000 };
             int atual = 0;
             timer.Tick += (s, e) =>
             {
@@ -21,9 +24,16 @@ namespace NORDARIX.Tests
                     atual++;
                 if (atual < passos.Length)
                     timer.Start();
+                else
+                    vigia.Stop();
+            };
+            vigia.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList())
+                    form.Close();
             };
             timer.Start();
-            return timer;
+            vigia.Start();
         }
 
         public static T Aberta<T>() where T : Form
