@@ -140,7 +140,8 @@ namespace NORDARIX.Forrm
         public int Executar(bool modoUSB, bool modoOculto)
         {
             this.modoOculto = modoOculto;
-            Exportacao.setValoresParaExp(Exportacao.Definicoes.TIPO_INFO_NUMERO_SERIE, 0, Comunicador.Instance.Parametros.NumeroSerie);
+            if (Comunicador.Instance.Parametros.ModoWeb)
+                Exportacao.setValoresParaExp(Exportacao.Definicoes.TIPO_INFO_NUMERO_SERIE, 0, Comunicador.Instance.Parametros.NumeroSerie);
 
             if (modoUSB && !SelecionarPenDrive())
                 retorno = RetornoDefs.RETORNO_CANCELADO;
