@@ -82,6 +82,7 @@ namespace NORDARIX.Tests
         {
             Comunicador.Instance.Finalizar();
             Relogio.Parar();
+            Directory.Delete(Pasta, true);
         }
     }
 }

@@ -144,7 +144,7 @@ namespace NORDARIX.Tests
         }
 
         [Fact]
-        public void TemplatesUsuario_RecusaPisAusenteETemplateInvalido()
+        public void TemplatesUsuario_RecusaPisAusenteTemplateInvalidoERelogioFora()
         {
             using (var ambiente = new Ambiente())
             {
@@ -156,6 +156,11 @@ namespace NORDARIX.Tests
                 Assert.Equal(RetornoDefs.ERRO_PARAMETRO_INVALIDO, Comunicador.Instance.GravarTemplatesUsuario("023456789012", new[] { Convert.ToBase64String(new byte[500]) }));
                 Assert.Equal(RetornoDefs.ERRO_PARAMETRO_INVALIDO, Comunicador.Instance.GravarTemplatesUsuario("023456789012", new[] { "***" }));
                 Assert.Empty(ambiente.Relogio.Estado.LocalizarUsuario("023456789012").Digitais);
+
+                ambiente.Relogio.Parar();
+                KeyValuePair<string, string>[] lista;
+                Assert.Equal(RetornoDefs.ERRO_FALHA_OBTER_LISTA_FUNCIONARIOS, Comunicador.Instance.ListarUsuariosBiometria(out lista));
+                Assert.Empty(lista);
             }
         }
 
