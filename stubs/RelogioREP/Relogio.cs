@@ -42,6 +42,7 @@ namespace RelogioREP
         // Commands of error replies (ProtocoloDefs 0x50-0x57)
         private const byte CMD_ERRO_AUTENTICACAO = 0x50;
         private const byte CMD_INVALIDO = 0x51;
+        private const byte CMD_PARAMETRO_INVALIDO = 0x52;
         private const byte CMD_LOGIN_NAO_EFETUADO = 0x53;
         private const byte CMD_ERRO_CRC = 0x57;
 
@@ -248,12 +249,7 @@ namespace RelogioREP
                             else if (!Verificar(sessao.ChaveCliente, AssinadoPeloCliente(comando, tamanho, dados), tag))
                                 EnviarPacote(stream, CMD_ERRO_AUTENTICACAO, new byte[0]);
                             else
-                            {
-                                byte[] resposta = Executar(sessao, comando, dados);
-                                EnviarPacote(stream, resposta == null ? CMD_INVALIDO : comando, resposta ?? new byte[0]);
-                                if (comando == 2)
-                                    sessao.ChaveCliente = null;
-                            }
+                                Responder(stream, sessao, comando, dados);
                         }
                     }
                 }
@@ -265,6 +261,24 @@ namespace RelogioREP
             catch (ObjectDisposedException)
             {
             }
+        }
+
+        private void Responder(Stream stream, Sessao sessao, byte comando, byte[] dados)
+        {
+            byte[] resposta;
+            try
+            {
+                resposta = Executar(sessao, comando, dados);
+            }
+            catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException)
+            {
+                // Data too short or out of range for the command.
+                EnviarPacote(stream, CMD_PARAMETRO_INVALIDO, new byte[0]);
+                return;
+            }
+            EnviarPacote(stream, resposta == null ? CMD_INVALIDO : comando, resposta ?? new byte[0]);
+            if (comando == 2)
+                sessao.ChaveCliente = null;
         }
 
         /// <summary>
