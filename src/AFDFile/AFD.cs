@@ -237,13 +237,13 @@ namespace NORDARIX.AFDFile
 
             cabecalho += codigo.ToString("X4");//CRC
 
-            // When rewriting, the line goes back at offset 0 with no newline, so the original
-            // line's end and the following records stay in place. Flush first so buffered text is
-            // not written after the seek.
+            // When rewriting, the line goes back where this run's header began, with no newline,
+            // so the original line's end and the following records stay in place. Flush first so
+            // buffered text is not written after the seek.
             if (atualizaData)
             {
                 sw.Flush();
-                sw.BaseStream.Seek(0, SeekOrigin.Begin);
+                sw.BaseStream.Seek(posicaoAtual, SeekOrigin.Begin);
                 sw.Write(cabecalho);
             }
             else

@@ -67,7 +67,7 @@ namespace NORDARIX.Operacoes
                             AtribuirProgresso(bytesLidos);
                         }
                         afd.GravarRodape();
-                        afd.GravarDatasCabecalho();
+                        afd.GravarCabecalho(empregador, true);
                     }
                     finally
                     {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using NORDARIX.Defs;
+using NORDARIX.Modelo;
 using NORDARIX.NET;
 using NORDARIX.Operacoes;
 using Xunit;
@@ -92,16 +93,44 @@ namespace NORDARIX.Tests
             using (var ambiente = new Ambiente(Ambiente.EstadoPadrao + "RELOGIO=30/11/2026 07:00\n"))
             {
                 Assert.Equal(0, Comunicador.Instance.Coletar());
-                string[] linhas = File.ReadAllLines(Directory.GetFiles(ambiente.Pasta, "CD-AFD*-" + Ambiente.Serie + ".txt").Single(), Encoding.GetEncoding(1252));
+                string arquivo = Directory.GetFiles(ambiente.Pasta, "CD-AFD*-" + Ambiente.Serie + ".txt").Single();
+                string[] linhas = File.ReadAllLines(arquivo, Encoding.GetEncoding(1252));
 
                 Assert.Equal(6, linhas.Length);
                 Assert.StartsWith("0000000001111222333000181000000000000EMPRESA EXEMPLO LTDA", linhas[0]);
                 Assert.Equal(Ambiente.Serie + "3011202602122026", linhas[0].Substring(187, 33));
+                AssertCrcDaLinha(linhas[0]);
                 Assert.StartsWith("0000000012301120260700", linhas[1]);
                 Assert.StartsWith("0000000023011220260800012345678901", linhas[2]);
                 Assert.StartsWith("0000000043021220261759023456789012", linhas[4]);
                 Assert.Equal("999999999000000001000000003000000000000000000000000000", linhas[5].Substring(0, 54));
+
+                // ModoIncremental appends to the file of the same name, which holds the second it
+                // is opened in: the first run stands under the names of the next seconds too.
+                DateTime agora = DateTime.Now;
+                for (int segundo = 0; segundo < 10; segundo++)
+                {
+                    string nome = ambiente.Arquivo(string.Format("CD-AFD{0:ddMMyy-HHmmss}-{1}.txt", agora.AddSeconds(segundo), Ambiente.Serie));
+                    if (!File.Exists(nome))
+                        File.Copy(arquivo, nome);
+                }
+                ambiente.Parametros.ModoIncremental = true;
+                Assert.Equal(0, Comunicador.Instance.Coletar());
+                string[] duasColetas = Directory.GetFiles(ambiente.Pasta, "CD-AFD*.txt")
+                    .Select(a => File.ReadAllLines(a, Encoding.GetEncoding(1252))).Single(l => l.Length == 12);
+                Assert.Equal(linhas, duasColetas.Take(6));
+                Assert.Equal(Ambiente.Serie + "3011202602122026", duasColetas[6].Substring(187, 33));
+                AssertCrcDaLinha(duasColetas[6]);
             }
+        }
+
+        /// <summary>
+        /// The last four characters of an AFD line are the CRC-16-CCITT of the rest.
+        /// </summary>
+        private static void AssertCrcDaLinha(string linha)
+        {
+            ushort crc = new Crc16Ccitt(InitialCrcValue.NonZero1).ComputeChecksum(Encoding.ASCII.GetBytes(linha.Substring(0, linha.Length - 4)));
+            Assert.Equal(crc.ToString("X4"), linha.Substring(linha.Length - 4));
         }
 
         [Fact]
