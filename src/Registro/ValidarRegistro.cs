@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using NORDARIX.Defs;
 using NORDARIX.Registro;
 using NORDARIX.Utilitarios;
@@ -9,7 +10,8 @@ namespace NORDARIX.RegistroREP
 {
     /// <summary>
     /// Registration of a clock. The first check starts a 45-day trial; its dates, the last access
-    /// and a registered key stay in "&lt;serial&gt;.ini" beside the clock's local base.
+    /// and a registered key stay in "&lt;serial&gt;.ini" in the library's own folder, beside
+    /// Comunicador.ini, whatever its BaseDados setting says.
     /// </summary>
     internal class ValidarRegistro
     {
@@ -26,7 +28,7 @@ namespace NORDARIX.RegistroREP
 
         private IniFile ArquivoRegistro()
         {
-            return new IniFile(Path.ChangeExtension(Comunicador.Instance.ObterCaminhoBase(), ".ini"));
+            return new IniFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Comunicador.Instance.Parametros.NumeroSerie + ".ini"));
         }
 
         /// <summary>

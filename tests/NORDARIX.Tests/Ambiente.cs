@@ -38,6 +38,12 @@ namespace NORDARIX.Tests
             "MARCACAO=023456789012;02/12/2026 17:59\n" +
             "BOBINA=2800;100;980000\n";
 
+        /// <summary>
+        /// The clock's trial and key, in the library's folder.
+        /// </summary>
+        public static readonly string ArquivoRegistro =
+            Path.Combine(Path.GetDirectoryName(typeof(Comunicador).Assembly.Location), Serie + ".ini");
+
         public Relogio Relogio { get; }
         public string Pasta { get; }
         public ComunicadorParams Parametros { get; }
@@ -83,6 +89,7 @@ namespace NORDARIX.Tests
             Comunicador.Instance.Finalizar();
             Relogio.Parar();
             Directory.Delete(Pasta, true);
+            File.Delete(ArquivoRegistro);
         }
     }
 }

@@ -33,9 +33,9 @@ namespace NORDARIX.Tests
             Funcionario("0000000000001003", "034567890123", "PEDRO ALVES", "NAO"),
         };
 
-        private static void EscreverRegistro(Ambiente ambiente, DateTime inicio, DateTime ultimoAcesso)
+        private static void EscreverRegistro(DateTime inicio, DateTime ultimoAcesso)
         {
-            ambiente.Escrever(Ambiente.Serie + ".ini", string.Format(CultureInfo.InvariantCulture,
+            File.WriteAllText(Ambiente.ArquivoRegistro, string.Format(CultureInfo.InvariantCulture,
                 "[REGISTRO]\nDataIniAcesso={0:yyyy-MM-dd HH:mm:ss}\nDataFimTrial={1:yyyy-MM-dd HH:mm:ss}\nUltimaAcesso={2:yyyy-MM-dd HH:mm:ss}\n",
                 inicio, inicio.AddDays(45), ultimoAcesso));
         }
@@ -61,7 +61,7 @@ namespace NORDARIX.Tests
                 Assert.DoesNotContain("023456789012", baseLocal);
 
                 // The first check started the 45-day trial.
-                IniFile registro = new IniFile(ambiente.Arquivo(Ambiente.Serie + ".ini"));
+                IniFile registro = new IniFile(Ambiente.ArquivoRegistro);
                 DateTime inicio = DateTime.ParseExact(registro.IniReadValue("REGISTRO", "DataIniAcesso", ""), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                 Assert.Equal(inicio.AddDays(45).ToString("yyyy-MM-dd HH:mm:ss"), registro.IniReadValue("REGISTRO", "DataFimTrial", ""));
             }
@@ -128,7 +128,12 @@ namespace NORDARIX.Tests
             using (var ambiente = new Ambiente())
             {
                 EscreverArquivos(ambiente, FuncionariosNovos);
-                EscreverRegistro(ambiente, DateTime.Now.AddDays(-46), DateTime.Now.AddDays(-1));
+                EscreverRegistro(DateTime.Now.AddDays(-46), DateTime.Now.AddDays(-1));
+                Assert.Equal(RetornoDefs.ERRO_REGISTROEXPIRADO, Comunicador.Instance.AtualizarEquipamento());
+
+                // Another folder for the local base does not start a new trial.
+                Directory.CreateDirectory(ambiente.Arquivo("outra-base"));
+                Comunicador.Instance.Configuracoes.CaminhoBaseDados = ambiente.Arquivo("outra-base");
                 Assert.Equal(RetornoDefs.ERRO_REGISTROEXPIRADO, Comunicador.Instance.AtualizarEquipamento());
                 Assert.Equal("EMPRESA EXEMPLO LTDA", ambiente.Relogio.Estado.RazaoSocial);
                 Assert.Equal(2, ambiente.Relogio.Estado.Usuarios.Count);
@@ -141,10 +146,10 @@ namespace NORDARIX.Tests
             using (var ambiente = new Ambiente())
             {
                 EscreverArquivos(ambiente, FuncionariosNovos);
-                EscreverRegistro(ambiente, DateTime.Now.AddDays(-2), DateTime.Now.AddDays(1));
+                EscreverRegistro(DateTime.Now.AddDays(-2), DateTime.Now.AddDays(1));
                 Assert.Equal(RetornoDefs.ERRO_REGISTROEXPIRADO, Comunicador.Instance.AtualizarEquipamento());
 
-                EscreverRegistro(ambiente, DateTime.Now.AddDays(-44), DateTime.Now.AddDays(-1));
+                EscreverRegistro(DateTime.Now.AddDays(-44), DateTime.Now.AddDays(-1));
                 Assert.Equal(0, Comunicador.Instance.AtualizarEquipamento());
             }
         }
