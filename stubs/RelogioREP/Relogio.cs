@@ -1,6 +1,9 @@
-// STAND-IN: not a real time clock (REP). It answers the library's TCP protocol on 127.0.0.1 from
-// a state file (Estado.cs), so that every job can run here. Frames, CRC, greeting, login and
-// signatures follow ../shared/GAPS.md "Agreements"; commands follow Protocolo/FactoryPacotes.cs.
+// STAND-IN: not a real time clock (REP). It answers the library's TCP protocol on every local
+// address from a state file (Estado.cs), so that every job can run here, and the search by serial
+// on UDP port 32767. It follows the library's own code (src/): frames and CRC Protocolo/Pacote.cs
+// and PacoteResposta.cs, greeting Modelo/Modelo.cs getInfoREP, login and signatures
+// NET/InterfaceNT.cs Conectar and Protocolo/FactoryPacotes.cs GetPacoteLogin and GetTagPacote,
+// commands Protocolo/FactoryPacotes.cs, the search NET/PITCP.cs LocalizarREP.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +30,7 @@ namespace RelogioREP
         private const int TOTAL_PAGINAS = 0x500;
         private const int MAX_USUARIOS = 3000;
         private const int MAX_FALHAS_LOGIN = 3;
+        private const int PORTA_BUSCA = 32767;
 
         // Results (ProtocoloDefs)
         private const short OK = 0;
@@ -48,6 +52,7 @@ namespace RelogioREP
 
         private readonly Estado estado;
         private readonly TcpListener servidor;
+        private readonly UdpClient busca;
         private readonly DateTime inicio;
         private readonly string chavePublica;
         private TimeSpan ajusteRelogio;
@@ -56,7 +61,10 @@ namespace RelogioREP
         public Relogio(Estado estado, int porta)
         {
             this.estado = estado;
-            servidor = new TcpListener(IPAddress.Loopback, porta);
+            servidor = new TcpListener(IPAddress.Any, porta);
+            busca = new UdpClient();
+            // Every stand-in on this machine answers the search, as every clock on a network does.
+            busca.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             RsaKeyPairGenerator gerador = new RsaKeyPairGenerator();
             gerador.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
             AsymmetricCipherKeyPair par = gerador.GenerateKeyPair();
@@ -89,33 +97,64 @@ namespace RelogioREP
         public void Iniciar()
         {
             servidor.Start();
-            Thread aceitar = new Thread(() =>
+            busca.Client.Bind(new IPEndPoint(IPAddress.Any, PORTA_BUSCA));
+            EmSegundoPlano(() =>
             {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient cliente = servidor.AcceptTcpClient();
-                        Thread sessao = new Thread(() => Atender(cliente));
-                        sessao.IsBackground = true;
-                        sessao.Start();
-                    }
-                }
-                catch (SocketException)
-                {
-                    // Parar closed the listener.
-                }
-                catch (ObjectDisposedException)
-                {
-                }
+                TcpClient cliente = servidor.AcceptTcpClient();
+                Thread sessao = new Thread(() => Atender(cliente));
+                sessao.IsBackground = true;
+                sessao.Start();
             });
-            aceitar.IsBackground = true;
-            aceitar.Start();
+            EmSegundoPlano(ResponderBusca);
         }
 
         public void Parar()
         {
             servidor.Stop();
+            busca.Close();
+        }
+
+        /// <summary>
+        /// Runs one step of a listener over and over on a thread of its own, until Parar closes
+        /// the socket.
+        /// </summary>
+        private static void EmSegundoPlano(Action passo)
+        {
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        passo();
+                }
+                catch (SocketException)
+                {
+                    // Parar closed the socket.
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        /// <summary>
+        /// Answers the search 'X' with six fields split on '/': name, TCP port, status letters
+        /// (normal mode, fixed IP), firmware, then the serial's digits as VerificaNumeroEquipamento
+        /// reads them: 3-5 and 7-8 in field 4 from its fourth character, with the product code
+        /// PRV008, and 9-10 and 12-17 in field 5.
+        /// </summary>
+        private void ResponderBusca()
+        {
+            IPEndPoint origem = new IPEndPoint(IPAddress.Any, 0);
+            byte[] pedido = busca.Receive(ref origem);
+            if (pedido.Length != 1 || pedido[0] != 'X')
+                return;
+            string serie = estado.NumeroSerie;
+            byte[] resposta = Encoding.ASCII.GetBytes(string.Format("REP/{0}/N*-M-/1.5/REP{1}{2}PRV008/{3}{4}", Porta,
+                serie.Substring(2, 3), serie.Substring(6, 2), serie.Substring(8, 2), serie.Substring(11, 6)));
+            busca.Send(resposta, resposta.Length, origem);
         }
 
         #region Codificação

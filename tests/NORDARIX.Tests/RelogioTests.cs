@@ -56,6 +56,22 @@ namespace NORDARIX.Tests
         }
 
         [Fact]
+        public void Conectar_SemEnderecoIP_LocalizaORelogioPeloSerial()
+        {
+            RedeIsolada.Executar(() =>
+            {
+                using (var ambiente = new Ambiente(ajustar: p => p.EnderecoIP = ""))
+                {
+                    Assert.Equal(0, Comunicador.Instance.ObterDataHoraREP());
+                    Assert.Equal(Ambiente.Serie, InterfaceNT.InfoEquipamento.NumeroSerie);
+
+                    ambiente.Parametros.NumeroSerie = "00004004330009999";
+                    Assert.Equal(20741, Comunicador.Instance.ObterDataHoraREP());
+                }
+            });
+        }
+
+        [Fact]
         public void Conectar_SemRelogioNaPorta_RespondeErroDoComunicador()
         {
             using (var ambiente = new Ambiente())
