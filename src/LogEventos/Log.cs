@@ -58,9 +58,11 @@ namespace NORDARIX.LogEventos
             try
             {
                 // Closes the current stream first so only one handle to the log is open at a time.
+                // The field is cleared, so a failed reopen is tried again on the next write.
                 if (fileLog != null)
                 {
                     fileLog.Close();
+                    fileLog = null;
                 }
 
                 String path = Path.GetDirectoryName(caminhoNomeLog);
@@ -176,10 +178,11 @@ namespace NORDARIX.LogEventos
             {
                 mtx.WaitOne();
                 // The writer stream is swapped for a read stream; the finally restores append mode
-                // and releases the mutex even when the argument is invalid.
-                CriarAbrirArquivo(false, true);
+                // and releases the mutex even when the file cannot be read or the argument is
+                // invalid.
                 try
                 {
+                    CriarAbrirArquivo(false, true);
                     if (arrConteudo == null)
                     {
                         throw new ArgumentException("O array informado esta inválido.", "arrConteudo");
@@ -200,8 +203,14 @@ namespace NORDARIX.LogEventos
                 }
                 finally
                 {
-                    CriarAbrirArquivo(false, false);
-                    mtx.ReleaseMutex();
+                    try
+                    {
+                        CriarAbrirArquivo(false, false);
+                    }
+                    finally
+                    {
+                        mtx.ReleaseMutex();
+                    }
                 }
             }
             catch
@@ -218,11 +227,11 @@ namespace NORDARIX.LogEventos
             // MB or more.
             tamanhoBytes = (tamanhoArquivoMB*totalbytespormega);
 
-            if (File.Exists(caminhoNomeLog))
+            if (File.Exists(caminhoNomeLog) || fileLog == null)
             {
                 // Over the limit the file is truncated and starts empty; there is no rollover
                 // copy. Either branch reopens the file before every write.
-                if (fileLog.Length.CompareTo(tamanhoBytes) > 0)
+                if (fileLog != null && fileLog.Length.CompareTo(tamanhoBytes) > 0)
                 {
                     CriarAbrirArquivo(true, false);
                 }
@@ -272,8 +281,8 @@ namespace NORDARIX.LogEventos
                             break;
                         case TipoMensagem.Excecao:
                             msgGravada = String.Format("<{0}> {1} - {2}", pilhaDebug, "EXCEÇÃO", mensagem);
-                            // Skips this frame. GetFrame(2) below assumes at least three frames
-                            // remain; with fewer it returns null and the call throws.
+                            // Skips this frame, so frame 0 is AdicionarExcecao and frame 1 the
+                            // method that logs the exception.
                             StackTrace stackTrace = new StackTrace(1, true);
                             StackFrame[] stackFrame = stackTrace.GetFrames();
                             foreach (StackFrame stackPilha in stackFrame)
@@ -288,7 +297,7 @@ namespace NORDARIX.LogEventos
                             }
                             if (excecao != null)
                             {
-                                msgGravada += String.Format("\r\nFunção: {0} \r\nTipo: {1} \r\nMensagem: {2}", stackTrace.GetFrame(2).GetMethod().Name, excecao.GetType().FullName, excecao.Message);
+                                msgGravada += String.Format("\r\nFunção: {0} \r\nTipo: {1} \r\nMensagem: {2}", stackTrace.GetFrame(1).GetMethod().Name, excecao.GetType().FullName, excecao.Message);
                             }
                             msgGravada += String.Format("\r\nDebug: {0} ", pilhaDebug);
                             break;

@@ -78,7 +78,7 @@ namespace NORDARIX.Modelo
             }
             catch (Exception e)
             {
-                Comunicador.Instance.LogEventos.AdicionarExcecao("Ocorreu um erro na tentativa de obter as informações da empresa.\r\nPacote recebido: " + BitConverter.ToString(pacote.GetBufferPacote()), e);
+                Comunicador.Instance.LogEventos.AdicionarExcecao("Ocorreu um erro na tentativa de obter as informações da empresa.\r\nPacote recebido: " + (pacote == null ? "" : BitConverter.ToString(pacote.GetBufferPacote())), e);
                 throw e;
             }
         }

@@ -1,6 +1,13 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
 using NORDARIX.AFDFile;
+using NORDARIX.Exceptions;
+using NORDARIX.LogEventos;
+using NORDARIX.Modelo;
 using NORDARIX.Protocolo;
 using Xunit;
 
@@ -70,6 +77,38 @@ namespace NORDARIX.Tests
             foreach (byte b in quadro)
                 resposta.TratarDadoRecebido(b);
             Assert.False(resposta.ValidarCRC());
+
+            Assert.Throws<PacoteDadosInvalidosException>(() => FactoryModelo.getEmpregador(null));
+        }
+
+        [Fact]
+        public void Log_NomeiaQuemRegistraAExcecao_EVoltaAGravarDepoisDeUmaFalha()
+        {
+            string pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string arquivo = Path.Combine(pasta, "teste.log");
+            Directory.CreateDirectory(pasta);
+            Log log = new Log();
+            log.ConfigurarLog(arquivo, 5);
+            log.AdicionarExcecao("Falha de teste", new InvalidOperationException());
+            ArrayList linhas = new ArrayList();
+            log.RetornarConteudoArquivo(linhas);
+            Assert.Contains("Função: Log_NomeiaQuemRegistraAExcecao_EVoltaAGravarDepoisDeUmaFalha ", linhas.Cast<string>());
+
+            // Reading fails while the folder is gone; once it is back, another thread logs again.
+            Directory.Delete(pasta, true);
+            Assert.Throws<LogException>(() => log.RetornarConteudoArquivo(linhas));
+            Directory.CreateDirectory(pasta);
+            Exception erro = null;
+            Thread escrita = new Thread(() =>
+            {
+                try { log.AdicionarInformacao("Log de volta"); }
+                catch (Exception e) { erro = e; }
+            }) { IsBackground = true };
+            escrita.Start();
+            Assert.True(escrita.Join(5000));
+            Assert.Null(erro);
+            Assert.Contains("INFO - Log de volta", File.ReadAllText(arquivo, Encoding.Unicode));
+            Directory.Delete(pasta, true);
         }
     }
 }
