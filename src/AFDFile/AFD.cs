@@ -38,6 +38,11 @@ namespace NORDARIX.AFDFile
         private DateTime dataFinalRegistros;
         private string pastaDestinoAFD;
         /// <summary>
+        /// The header's first 204 characters, before the dates; GravarDatasCabecalho computes the
+        /// CRC again over them and the dates.
+        /// </summary>
+        private string inicioCabecalho;
+        /// <summary>
         /// The header and the trailer share one Crc16Ccitt instance built with this initial value,
         /// so both checksums use the same starting value.
         /// </summary>
@@ -210,6 +215,7 @@ namespace NORDARIX.AFDFile
             cabecalho += e.Cei.PadLeft(12, '0');//Cei do Empregador
             cabecalho += e.RazaoSocial.PadRight(150, ' ');//Razão Social do Empregador
             cabecalho += Comunicador.Instance.Parametros.NumeroSerie.PadLeft(17,'0');//Número de série do REP
+            inicioCabecalho = cabecalho;
             //Calcula as datas e grava no arquivo
             if (atualizaData)
             {
@@ -231,8 +237,9 @@ namespace NORDARIX.AFDFile
             cabecalho += String.Format("{0:ddMMyyyyHHmm}", dataInicio);
 
             // The checksum covers the whole line built so far, including the dates or zeros and
-            // the generation time. It is appended as 4 uppercase hex digits.
-            byte[] data = System.Text.ASCIIEncoding.ASCII.GetBytes(cabecalho);
+            // the generation time, in the file's code page 1252. It is appended as 4 uppercase hex
+            // digits.
+            byte[] data = Encoding.GetEncoding(1252).GetBytes(cabecalho);
             UInt16 codigo = calculoCRC.ComputeChecksum(data);
 
             cabecalho += codigo.ToString("X4");//CRC
@@ -426,6 +433,9 @@ namespace NORDARIX.AFDFile
             sw.BaseStream.Seek(posicaoAtual + 204, SeekOrigin.Begin);
             sw.Write(String.Format("{0:ddMMyyyy}", dataInicialRegistros));//Data Inicial dos Registros
             sw.Write(String.Format("{0:ddMMyyyy}", dataFinalRegistros));//Data Final dos Registros
+            // The generation time stays as it was; the CRC is computed again to cover the dates.
+            String datasHora = String.Format("{0:ddMMyyyy}{1:ddMMyyyy}{2:ddMMyyyyHHmm}", dataInicialRegistros, dataFinalRegistros, dataInicio);
+            sw.Write(datasHora.Substring(16) + calculoCRC.ComputeChecksum(Encoding.GetEncoding(1252).GetBytes(inicioCabecalho + datasHora)).ToString("X4"));
         }
 
         /// <summary>

@@ -33,14 +33,14 @@ namespace NORDARIX.Modelo
             this.calculoCRC = new Crc16Ccitt(initialCrcValue);
         }
         /// <summary>
-        /// Appends the CRC16-CCITT of the ASCII line as four uppercase hex digits, e.g. 0x0A3F adds
-        /// "0A3F". It appends to linha, so linha must be rebuilt before each call or the checksum
-        /// gets appended again.
+        /// Appends the CRC16-CCITT of the line in code page 1252, the AFD file's, as four uppercase
+        /// hex digits, e.g. 0x0A3F adds "0A3F". It appends to linha, so linha must be rebuilt
+        /// before each call or the checksum gets appended again.
         /// </summary>
         public virtual String GetLinhaAFD()
         {
             byte[] buffer;
-            buffer = Encoding.ASCII.GetBytes(this.linha);
+            buffer = Encoding.GetEncoding(1252).GetBytes(this.linha);
             ushort novoCrc = calculoCRC.ComputeChecksum(buffer);
             this.linha += novoCrc.ToString("X4");
             return this.linha;

@@ -56,8 +56,8 @@ namespace NORDARIX.Modelo
             linha += TipoIdentificador;
             linha += CPFCNPJ.PadLeft(14, '0');
             linha += CEI.PadLeft(12, '0');
-            linha += RazaoSocial.PadRight(150, '0');
-            linha += LocalPrestacao.PadRight(100, '0');
+            linha += RazaoSocial.PadRight(150, ' ');
+            linha += LocalPrestacao.PadRight(100, ' ');
 
             return base.GetLinhaAFD();
 

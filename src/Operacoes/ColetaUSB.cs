@@ -59,12 +59,14 @@ namespace NORDARIX.Operacoes
 
                 this.AtribuirProgressoMaximo(files.Length);
 
+                int coletados = 0;
                 foreach (FileInfo file in files)
                 {
                   try
                   {
                      File.Copy(file.FullName, ObterPastaDestino() + file.Name, true);
                      File.Delete(file.FullName);
+                     coletados++;
                      this.IncrementarProgresso(1);
                   }
                   catch (Exception excep1)
@@ -74,6 +76,13 @@ namespace NORDARIX.Operacoes
                   }
                 }
               
+              // A file that could not be moved makes the collection fail; it stays on the pen drive.
+              if (coletados < files.Length)
+              {
+                  AdicionarStatus(String.Format("{0} arquivos coletados", coletados), 2, 17241);
+                  this.AtribuirTextoErro("Erro no comunicador", RetornoDefs.ERRO_COMUNICADOR_ERRO_GERAL);
+                  return RetornoDefs.ERRO_COMUNICADOR_ERRO_GERAL;
+              }
               AtribuirTextoProgresso("Coleta concluída com sucesso!", 16903);
               AdicionarStatus(String.Format("{0} arquivos coletados",files.Length), 0, 17241);
               Comunicador.Instance.LogEventos.AdicionarMensagem(String.Format("Coleta concluída com sucesso. {0} arquivos coletados.", files.Length));

@@ -106,17 +106,18 @@ namespace NORDARIX.Tests
         [Fact]
         public void Coletar_GravaOAfdComCabecalhoRegistrosERodape()
         {
-            using (var ambiente = new Ambiente(Ambiente.EstadoPadrao + "RELOGIO=30/11/2026 07:00\n"))
+            using (var ambiente = new Ambiente(Ambiente.EstadoPadrao.Replace("EMPRESA EXEMPLO", "EMPRESA AÇÃO") + "RELOGIO=30/11/2026 07:00\n"))
             {
                 Assert.Equal(0, Comunicador.Instance.Coletar());
                 string arquivo = Directory.GetFiles(ambiente.Pasta, "CD-AFD*-" + Ambiente.Serie + ".txt").Single();
                 string[] linhas = File.ReadAllLines(arquivo, Encoding.GetEncoding(1252));
 
                 Assert.Equal(6, linhas.Length);
-                Assert.StartsWith("0000000001111222333000181000000000000EMPRESA EXEMPLO LTDA", linhas[0]);
+                Assert.StartsWith("0000000001111222333000181000000000000EMPRESA AÇÃO LTDA", linhas[0]);
                 Assert.Equal(Ambiente.Serie + "3011202602122026", linhas[0].Substring(187, 33));
                 AssertCrcDaLinha(linhas[0]);
                 Assert.StartsWith("0000000012301120260700", linhas[1]);
+                AssertCrcDaLinha(linhas[1]);
                 Assert.StartsWith("0000000023011220260800012345678901", linhas[2]);
                 Assert.StartsWith("0000000043021220261759023456789012", linhas[4]);
                 Assert.Equal("999999999000000001000000003000000000000000000000000000", linhas[5].Substring(0, 54));
@@ -141,11 +142,12 @@ namespace NORDARIX.Tests
         }
 
         /// <summary>
-        /// The last four characters of an AFD line are the CRC-16-CCITT of the rest.
+        /// The last four characters of an AFD line are the CRC-16-CCITT of the rest, in the file's
+        /// code page 1252.
         /// </summary>
         private static void AssertCrcDaLinha(string linha)
         {
-            ushort crc = new Crc16Ccitt(InitialCrcValue.NonZero1).ComputeChecksum(Encoding.ASCII.GetBytes(linha.Substring(0, linha.Length - 4)));
+            ushort crc = new Crc16Ccitt(InitialCrcValue.NonZero1).ComputeChecksum(Encoding.GetEncoding(1252).GetBytes(linha.Substring(0, linha.Length - 4)));
             Assert.Equal(crc.ToString("X4"), linha.Substring(linha.Length - 4));
         }
 
@@ -166,6 +168,12 @@ namespace NORDARIX.Tests
 
                 Assert.Equal("afd", File.ReadAllText(Path.Combine(ambiente.Parametros.CaminhoColeta, "CD-AFD011226-080000-001234.txt")));
                 Assert.Equal(new[] { "CD-AFD011226-080000-009999.txt" }, Directory.GetFiles(penDrive).Select(Path.GetFileName));
+
+                // A file that cannot be moved fails the collection and stays on the pen drive.
+                File.WriteAllText(Path.Combine(penDrive, "CD-AFD021226-080000-001234.txt"), "afd 2");
+                ambiente.Parametros.CaminhoColeta = ambiente.Arquivo("nao-existe");
+                Assert.Equal(RetornoDefs.ERRO_COMUNICADOR_ERRO_GERAL, new ColetaUSB { UnidadePenDrive = penDrive + "\\" }.Executar(false, true));
+                Assert.True(File.Exists(Path.Combine(penDrive, "CD-AFD021226-080000-001234.txt")));
             }
         }
 
