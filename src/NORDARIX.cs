@@ -264,6 +264,7 @@ namespace NORDARIX
             if (!inicializado)
             {
                 Exportacao.setValoresParaExp("ERR", ErroDefs.ERR_REP_NAO_INICIADO, "Comunicador não iniciado", false);
+                Exportacao.SalvarEmAquivo();
                 return ErroDefs.ERR_REP_NAO_INICIADO;
             }
 
@@ -444,7 +445,7 @@ namespace NORDARIX
         /// error is saved to the export file.
         /// </summary>
         private int verificaDiretorioWeb() {
-            if (instance.Parametros.ModoWeb) {
+            if (parametros.ModoWeb) {
                 if (!Exportacao.init(parametros.CaminhoWeb)) {
                     Exportacao.setValoresParaExp("ERR", ErroDefs.ERR_DIR_WEB_INVALIDO, "Diretório inválido.", false);
                     Exportacao.SalvarEmAquivo();

@@ -30,7 +30,7 @@ namespace NORDARIX.ExportacaoDados
         }
         /// <summary>
         /// The values are shared by the static methods and by the timer callback, which runs on a
-        /// thread-pool thread.
+        /// thread-pool thread, so every access takes the dictionary's lock.
         /// </summary>
         private static Dictionary<String, String> valoresParaWeb = new Dictionary<String, String>();
         private static bool houveAlteracao = false;
@@ -62,16 +62,19 @@ namespace NORDARIX.ExportacaoDados
             if (valorN != 0)
                 valorT = valorN.ToString("X") + ";" + valorT;
 
-            if (valoresParaWeb.ContainsKey(key))
+            lock (valoresParaWeb)
             {
-                valoresParaWeb[key] = modoConcatenar ? valoresParaWeb[key] + Environment.NewLine + key + ";" + valorT : valorT;
-            }//if
-            else
-            {
-                valoresParaWeb.Add(key, valorT);
-            }//else
-            // Marks the values as changed so the next timer tick rewrites the file.
-            houveAlteracao = true;
+                if (valoresParaWeb.ContainsKey(key))
+                {
+                    valoresParaWeb[key] = modoConcatenar ? valoresParaWeb[key] + Environment.NewLine + key + ";" + valorT : valorT;
+                }//if
+                else
+                {
+                    valoresParaWeb.Add(key, valorT);
+                }//else
+                // Marks the values as changed so the next timer tick rewrites the file.
+                houveAlteracao = true;
+            }
         }
 
         public static String getValoresParaWeb(String key)
@@ -82,8 +85,11 @@ namespace NORDARIX.ExportacaoDados
             if (key == Definicoes.TIPO_INFO_HORARIO)
                 retorno = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"); //formato string para comparacao com o milesegundo
             else
-                if (valoresParaWeb.ContainsKey(key))
-                retorno = valoresParaWeb[key];
+                lock (valoresParaWeb)
+                {
+                    if (valoresParaWeb.ContainsKey(key))
+                        retorno = valoresParaWeb[key];
+                }
 
             return retorno;
         }
@@ -152,8 +158,9 @@ namespace NORDARIX.ExportacaoDados
         }
 
         /// <summary>
-        /// Writes only when something changed since the last successful write. After a failed write
-        /// the flag stays set, so the next tick tries again.
+        /// Writes only when something changed since the last successful write. The flag is cleared
+        /// before the values are read, so a value set during the write marks the next tick; after
+        /// a failed write it is set again, so the next tick tries again.
         /// </summary>
         public static bool SalvarEmAquivo()
         {
@@ -163,6 +170,7 @@ namespace NORDARIX.ExportacaoDados
                 {
                     if (caminhoArq.Length < 1)
                         return false;
+                    houveAlteracao = false;
 
                     // ReadWrite sharing lets the web side read the file while it is being written.
                     // Incremental mode appends each snapshot and the other mode replaces the file.
@@ -234,9 +242,9 @@ namespace NORDARIX.ExportacaoDados
                 }//try
                 catch
                 {
+                    houveAlteracao = true;
                     return false;
                 }//catch
-                houveAlteracao = false;
             }
             return true;
         }

@@ -79,6 +79,11 @@ namespace NORDARIX.Tests
         {
             using (var ambiente = new Ambiente())
             {
+                // A communicator that its caller built checks its own parameters, not those of
+                // the shared one.
+                ComunicadorParams web = new ComunicadorParams { CaminhoLog = ambiente.Pasta, ModoWeb = true, CaminhoWeb = ambiente.Arquivo("nao-existe") };
+                Assert.Equal(ErroDefs.ERR_DIR_WEB_INVALIDO, new Comunicador().Inicializar(web));
+
                 Comunicador.Instance.Finalizar();
                 ambiente.Parametros.ModoWeb = true;
                 ambiente.Parametros.CaminhoWeb = ambiente.Arquivo("nao-existe");
