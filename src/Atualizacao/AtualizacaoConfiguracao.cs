@@ -119,6 +119,7 @@ namespace NORDARIX.Atualizacao
                 Comunicador.Instance.LogEventos.AdicionarErro(String.Format("O arquivo de atualização esta inválido. Campo: {0} Motivo: {1}",
                                                     "NomeModelo",
                                                     "Maior que 8 caracteres."));
+                return false;
             }
 
             parametros[localParametro].ValorLidoArquivo = valorParametro.Trim();

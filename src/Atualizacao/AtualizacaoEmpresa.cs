@@ -17,15 +17,15 @@ namespace NORDARIX.Atualizacao
         internal bool ValidarArquivo(string arquivo)
         {
             bool temCPF = false;
-            // Only the first line is checked. A file with no lines gives a null line, which throws
-            // here.
+            // Only the first line is checked. A file with no lines gives a null line, which is
+            // invalid.
             StreamReader sr = new StreamReader(arquivo, Encoding.Default);
             try
             {
                 //Linha da empresa
                 linhaArquivo = sr.ReadLine();
                 // The line must be exactly 281 characters and hold five ';' fields.
-                if (linhaArquivo.Length != TAMANHO_MAXIMO_LINHA)
+                if (linhaArquivo == null || linhaArquivo.Length != TAMANHO_MAXIMO_LINHA)
                 {
                     Comunicador.Instance.LogEventos.AdicionarErro(string.Format("A linha {0} do arquivo {1} esta com o tamanho inválido. ", linhaArquivo, arquivo));
                     return false;

@@ -83,8 +83,8 @@ namespace NORDARIX.Atualizacao
             string novoValorNome = "";
             int linhaArquivo = 0;
             this.arquivo = arquivo;
-            // Reads with the system ANSI code page, while the export writes code page 1252.
-            readerStream = new StreamReader(arquivo, Encoding.Default);
+            // Reads in code page 1252, the encoding the employee list export writes.
+            readerStream = new StreamReader(arquivo, Encoding.GetEncoding(1252));
 
             try
             {

@@ -66,15 +66,16 @@ namespace NORDARIX.Atualizacao
         public int CarregaArquivoPRV(DataSet dataset, String caminhoNomeArquivo)
         {
             int retorno;
+            StreamReader strReader = null;
             try
             {
                 String[] arrCampo;
 
-                // Read with the system ANSI code page. The reader is not closed on any path.
-                StreamReader strReader = new StreamReader(caminhoNomeArquivo, System.Text.Encoding.Default);
+                // Read in code page 1252, the encoding the employee list export writes. The reader
+                // is closed on every path.
+                strReader = new StreamReader(caminhoNomeArquivo, System.Text.Encoding.GetEncoding(1252));
 
-                // One object is reused for every line; fields missing from a short line keep the
-                // previous line's values.
+                // A new object for every line, so fields missing from a short line stay empty.
                 Funcionario funcionario = new Funcionario();
 
                 // Characters 5-9 of the serial number are read as an integer; a short or
@@ -95,6 +96,7 @@ namespace NORDARIX.Atualizacao
                 while (!strReader.EndOfStream)
                 {
                     string strLinha = strReader.ReadLine();
+                    funcionario = new Funcionario();
                     // Fields in order: badge; PIS; name; "SIM" for biometrics (case-insensitive).
                     // Extra fields are ignored.
                     arrCampo = strLinha.Split(';');
@@ -149,6 +151,11 @@ namespace NORDARIX.Atualizacao
                 Comunicador.Instance.LogEventos.AdicionarExcecao(string.Format("Erro ao carregar o arquivo funcionários do equipamento {0}.", Comunicador.Instance.Parametros.NumeroSerie), ex);
                 Exportacao.setValoresParaExp("ERR", 21249, "Erro ao gravar arquivo XML", false);
                 return 21249;
+            }
+            finally
+            {
+                if (strReader != null)
+                    strReader.Close();
             }
         }
 

@@ -10,7 +10,7 @@ namespace NORDARIX.Exceptions {
 		public PastaColetaInvalidaException() : base("A pasta informada para realização da coleta dos dados é inválida.") { }
 	}
 	internal class PastaArquivoBiometriaInvalidaException : ComunicadorException {
-		public PastaArquivoBiometriaInvalidaException() : base("A pasta\u0007rquivo informado para realização da operação esta inválida.") { }
+		public PastaArquivoBiometriaInvalidaException() : base("A pasta/arquivo informado para realização da operação esta inválida.") { }
 	}
 	/// <summary>
 	/// Thrown by the page dump when the device keeps answering with a retry command until the retry

@@ -70,7 +70,7 @@ namespace NORDARIX.Operacoes
                     // executable.
                     caminhoArquivosAtualizacao = Util.PutSlash(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
                 }
-                if (!Util.VerificarExisteDiretorio(caminhoArquivosAtualizacao, Comunicador.Instance.LogEventos))
+                if (!Util.VerificarExisteDiretorio(Util.PutSlash(caminhoArquivosAtualizacao), Comunicador.Instance.LogEventos))
                 {
                     AtribuirTextoProgresso("Diretório inválido", 16389);
                     ExibirMensagemErro(21248);
@@ -535,14 +535,15 @@ namespace NORDARIX.Operacoes
                     PacoteResposta pacote;
                     // Each packet is resent while the reply's command differs from the one sent,
                     // sharing a budget of 30 extra tries across the whole script. When the budget
-                    // runs out, a CRYPTOException is thrown and caught below as a network failure.
+                    // runs out before a matching reply, a CRYPTOException is thrown and caught
+                    // below as a network failure.
                     foreach (KeyValuePair<String, Pacote> pct in scriptComandos)
                     {
                         pacote = null;
                         pacote = InterfaceNT.EnviarRequisicao(pct.Value);
                         for (; ciclosMaximo > 0 && pct.Value.Comando != pacote.Comando; ciclosMaximo--, pacote = InterfaceNT.EnviarRequisicao(pct.Value));
 
-                        if (ciclosMaximo < 1)
+                        if (pct.Value.Comando != pacote.Comando)
                         {
                             throw new CRYPTOException();
                         }
@@ -774,12 +775,13 @@ namespace NORDARIX.Operacoes
                     if (!dsFuncionario.Tables[0].Rows[i]["Comando"].ToString().Equals("-1"))
                     {
                         registrosGravados++;
-                        // The same Funcionario instance is reused for every row. The badge is only
-                        // overwritten when the row has one, so a row with no badge keeps the
-                        // previous row's value.
+                        // The same Funcionario instance is reused for every row, so a row with no
+                        // badge gets an empty one instead of the previous row's.
                         funcionario.Pis = dsFuncionario.Tables[0].Rows[i]["Pis"].ToString();
                         if (!String.IsNullOrEmpty(dsFuncionario.Tables[0].Rows[i]["Cracha"].ToString()))
                             funcionario.Cracha = dsFuncionario.Tables[0].Rows[i]["Cracha"].ToString().Substring(4, 12);
+                        else
+                            funcionario.Cracha = "";
                         funcionario.UtilizaLeitorBio = dsFuncionario.Tables[0].Rows[i]["UtilizaLeitorBio"].ToString().Equals("SIM");
                         funcionario.Nome = dsFuncionario.Tables[0].Rows[i]["Nome"].ToString();
                         Pacote req;

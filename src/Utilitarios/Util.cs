@@ -53,9 +53,8 @@ namespace NORDARIX.Utilitarios
         /// utilizando o cNPJ padrão.</returns>
         internal static bool verificaArquivoModoWeb(String parametro, ref String saida)
         {
-            // Reads from the current working directory, which can differ from the executable's
-            // folder.
-            String strArquivoAtivaWeb = Directory.GetCurrentDirectory() + "\\ativamodoweb.txt";
+            // Reads from the library's own folder, whatever the working directory is.
+            String strArquivoAtivaWeb = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\ativamodoweb.txt";
 
             //Arquivo existe?
             if (File.Exists(strArquivoAtivaWeb))
@@ -101,6 +100,7 @@ namespace NORDARIX.Utilitarios
             if (caracter >= Convert.ToChar(192) && caracter <= Convert.ToChar(196)) { return 'A'; }
             if (caracter >= Convert.ToChar(200) && caracter <= Convert.ToChar(203)) { return 'E'; }
             if (caracter >= Convert.ToChar(204) && caracter <= Convert.ToChar(207)) { return 'I'; }
+            if (caracter == Convert.ToChar(209)) { return 'N'; }
             if (caracter >= Convert.ToChar(210) && caracter <= Convert.ToChar(214)) { return 'O'; }
             if (caracter >= Convert.ToChar(217) && caracter <= Convert.ToChar(220)) { return 'U'; }
 
@@ -108,6 +108,7 @@ namespace NORDARIX.Utilitarios
             if (caracter >= Convert.ToChar(224) && caracter <= Convert.ToChar(229)) { return 'a'; }
             if (caracter >= Convert.ToChar(232) && caracter <= Convert.ToChar(235)) { return 'e'; }
             if (caracter >= Convert.ToChar(236) && caracter <= Convert.ToChar(239)) { return 'i'; }
+            if (caracter == Convert.ToChar(241)) { return 'n'; }
             if (caracter >= Convert.ToChar(240) && caracter <= Convert.ToChar(246)) { return 'o'; }
             if (caracter >= Convert.ToChar(249) && caracter <= Convert.ToChar(252)) { return 'u'; }
 
@@ -196,9 +197,9 @@ namespace NORDARIX.Utilitarios
                     diretorio = caminhoNomeArquivo;
                 }
                 // Path.GetDirectoryName throws on an invalid path and is caught below as false.
-                // The existence test runs on the path as given, not on the derived directory.
+                // A folder is given with its trailing separator, so its directory is itself.
                 DirectoryInfo System = new DirectoryInfo(diretorio); 
-                if (!Directory.Exists(caminhoNomeArquivo))
+                if (!Directory.Exists(diretorio))
                 {
                     logEventos.AdicionarErro(String.Format("O diretório, {0}, não foi localizado.", caminhoNomeArquivo));
                     return false;

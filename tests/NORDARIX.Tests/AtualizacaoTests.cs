@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using NORDARIX.Atualizacao;
 using NORDARIX.Defs;
 using NORDARIX.Operacoes;
 using NORDARIX.RegistroREP;
@@ -76,6 +78,29 @@ namespace NORDARIX.Tests
                 Assert.Equal(0, Comunicador.Instance.AtualizarEquipamento());
                 Assert.Equal("NOVA EMPRESA SA", ambiente.Relogio.Estado.RazaoSocial);
                 Assert.Equal(new[] { "JOSE DA SILVA", "MARIA SOUZA" }, ambiente.Relogio.Estado.Usuarios.Select(u => u.Nome));
+
+                // An empty employer file is invalid too, and the rest of the update goes on.
+                ambiente.Escrever("Empresa.prv", "");
+                ambiente.Escrever("Funcionarios.prv", string.Join("\r\n", FuncionariosNovos) + "\r\n");
+                Assert.Equal(0, Comunicador.Instance.AtualizarEquipamento());
+                Assert.Equal("NOVA EMPRESA SA", ambiente.Relogio.Estado.RazaoSocial);
+                Assert.Equal(new[] { "JOSE DA SILVA SANTOS", "PEDRO ALVES" }, ambiente.Relogio.Estado.Usuarios.Select(u => u.Nome).OrderBy(n => n));
+            }
+        }
+
+        [Fact]
+        public void CarregaArquivoPRV_LinhaCurtaNaoHerdaCamposDaAnterior_EFechaOArquivo()
+        {
+            using (var ambiente = new Ambiente())
+            {
+                ambiente.Escrever("Funcionarios.prv", FuncionariosNovos[0] + "\r\n0000000000001003\r\n");
+                DataSet dados = new DataSet();
+                FuncionarioXML funcionarios = new FuncionarioXML();
+                funcionarios.MontaXMLPadrao(dados);
+                Assert.Equal(0, funcionarios.CarregaArquivoPRV(dados, ambiente.Arquivo("Funcionarios.prv")));
+                Assert.Equal(new[] { "012345678901;SIM", ";NAO" },
+                    dados.Tables[0].Rows.Cast<DataRow>().Select(r => r["Pis"] + ";" + r["UtilizaLeitorBio"]));
+                ambiente.Escrever("Funcionarios.prv", "");
             }
         }
 
