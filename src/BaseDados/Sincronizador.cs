@@ -220,6 +220,8 @@ namespace NORDARIX.BaseDados
                 listaFuncionariosBiometricos = new List<Funcionario>();
 
                 listaFuncionariosBiometricos.Clear();
+                // Each listed user's place in the table, which is also its name record's place.
+                List<int> posicoesTabela = new List<int>();
 
                 bool flag = false;
                 int cont = 0;
@@ -251,17 +253,17 @@ namespace NORDARIX.BaseDados
                             if (f.Pis.Substring(0, 2) != "FF")
                             {
                                 listaFuncionariosBiometricos.Add(f);   
+                                posicoesTabela.Add(cont - 1);
                             }
                         }
                     }
                 }
 
-                // Names are read in order for the filtered list only, so a skipped user shifts the
-                // later names onto the wrong entries.
-                br.BaseStream.Seek(MEM_INICIO_DADOS, SeekOrigin.Begin);
-
+                // Each listed user's name record is read from its own place in the table, so the
+                // users left out do not shift the names.
                 for (int i = 0; i < listaFuncionariosBiometricos.Count; i++)
                 {
+                    br.BaseStream.Seek(MEM_INICIO_DADOS + posicoesTabela[i] * 53, SeekOrigin.Begin);
                     listaFuncionariosBiometricos[i].UtilizaLeitorBio = br.ReadByte() != 0;
 
                     string nome = Encoding.GetEncoding(1252).GetString(br.ReadBytes(52)).Trim();

@@ -385,11 +385,13 @@ namespace NORDARIX.GB
                     // Flush before Close so the last records reach the file.
                     sw.Flush();
                     sw.Close();
+                    sw = null;
                 }
 
                 if (sr != null)
                 {
                     sr.Close();
+                    sr = null;
                 }
             }
             catch

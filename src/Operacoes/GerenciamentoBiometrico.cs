@@ -83,6 +83,8 @@ namespace NORDARIX.Operacoes
                             }
                         }
                     }
+                    else
+                        return false;
                 }
                 else if (Comunicador.Instance.Parametros.DadoExtra.Equals("b", StringComparison.CurrentCultureIgnoreCase)) // Backup.
                 {
@@ -92,6 +94,8 @@ namespace NORDARIX.Operacoes
                         Comunicador.Instance.LogEventos.AdicionarInformacao("Backup de Digitais realizado com sucesso!!!");
                         AtribuirTextoProgresso("Backup das digitais realizado com sucesso!!!", 16928);
                     }
+                    else
+                        return false;
                 }
                 else
                     return false;
@@ -582,7 +586,7 @@ namespace NORDARIX.Operacoes
 
                             // The exception raised when the matching reply never arrives is caught
                             // and rethrown unchanged, and the public restore method reports it.
-                            if (numRetentativas < 1)
+                            if (gravarRegistroBioPacote.Comando != respostaPacote.Comando)
                             {
                                 throw new NORDARIX.Exceptions.CRYPTOException();
                             }
@@ -756,7 +760,7 @@ namespace NORDARIX.Operacoes
                         AtribuirTextoProgresso("Erro ao gerar arquivo de digital!!!", 16425);
                         return false;
                     }
-                    totalFuncionarios -= regFuncionario.getDigitais().Count;
+                    totalFuncionarios--;
 
                 }
                 return true;

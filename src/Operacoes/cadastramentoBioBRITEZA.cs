@@ -23,8 +23,8 @@ namespace NORDARIX.Operacoes
 
         /// <summary>
         /// On success, returns 0 with one Base64 string per 499-byte template. The array stays
-        /// empty when the decoded data is not a multiple of 499. The early error returns skip
-        /// UCBioAPI_Terminate.
+        /// empty when the decoded data is not a multiple of 499. Once the device is open, every
+        /// return calls UCBioAPI_Terminate.
         /// </summary>
         public unsafe int CapturarDigitais(out string[] templatesIndividuias, bool utilizaInterface, nint HandlePIC = default(nint), int timeOutSeg = 120)
         {
@@ -55,6 +55,7 @@ namespace NORDARIX.Operacoes
                 if ( MetodosExportados.UCBioAPI_Enroll(0, &resultado, &captureHandle, &resultado, 0, null, new VirdiDefinicoes.WINDOW_OPTION()) != 0)
                 {
                     // erro durante a operação de captura da digital
+                    MetodosExportados.UCBioAPI_Terminate(0);
                     return RetornoDefs.ERRO_NENHUMA_DIGITAL_CAPTURADA;
                 }
             }
@@ -65,6 +66,7 @@ namespace NORDARIX.Operacoes
                 if (MetodosExportados.UCBioAPI_Capture(0, 0, &captureHandle, timeOutSeg, &resultado, &windowoption) != 0)
                 {
                     // erro durante a operação de captura da digital
+                    MetodosExportados.UCBioAPI_Terminate(0);
                     return RetornoDefs.ERRO_NENHUMA_DIGITAL_CAPTURADA;
                 }
             }
@@ -72,6 +74,7 @@ namespace NORDARIX.Operacoes
             VirdiDefinicoes.FIR_TEXTENCODE_ex fir = new VirdiDefinicoes.FIR_TEXTENCODE_ex();
             if (MetodosExportados.UCBioAPI_GetTextFIRFromHandle(captureHandle, &fir, 0) != 0)
             {
+                MetodosExportados.UCBioAPI_Terminate(0);
                 return RetornoDefs.ERRO_FALHA_AO_GERAR_DIGITAL;
             }
             String strFinger = System.Runtime.InteropServices.Marshal.PtrToStringUni((IntPtr)fir.TextFIR);

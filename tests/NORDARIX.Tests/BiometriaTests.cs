@@ -4,8 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using NORDARIX.BaseDados;
 using NORDARIX.Defs;
 using NORDARIX.GB;
+using NORDARIX.Modelo;
+using NORDARIX.NET;
 using NORDARIX.Operacoes;
 using Xunit;
 
@@ -53,6 +56,10 @@ namespace NORDARIX.Tests
 
                 ambiente.Parametros.CaminhoArquivo = ambiente.Arquivo("nao-existe/digitais.bcm");
                 Assert.Equal(21248, Comunicador.Instance.GerenciamentoBiometrico());
+
+                ambiente.Parametros.CaminhoArquivo = ambiente.Arquivo("digitais.bcm");
+                ambiente.Relogio.Parar();
+                Assert.Equal(21248, Comunicador.Instance.GerenciamentoBiometrico());
             }
         }
 
@@ -70,6 +77,9 @@ namespace NORDARIX.Tests
                 Assert.Equal(new[] { Ambiente.Digital(1), Ambiente.Digital(2) },
                     estado.LocalizarUsuario("012345678901").Digitais.Select(id => Convert.ToBase64String(estado.Digitais[id])));
                 Assert.Equal(Ambiente.Digital(3), Convert.ToBase64String(estado.Digitais[estado.Responsaveis[0].Digitais[0]]));
+
+                ambiente.Relogio.Parar();
+                Assert.Equal(21248, Comunicador.Instance.GerenciamentoBiometrico());
             }
 
             using (var ambiente = new Ambiente(EstadoSemDigitais(false)))
@@ -80,6 +90,41 @@ namespace NORDARIX.Tests
                 Assert.Equal(1, alertas);
                 Assert.Equal(4, quantidade);
                 Assert.Single(ambiente.Relogio.Estado.Digitais);
+
+                // The test file repeats the first employee's 2 fingerprints up to 3000 of them.
+                string teste = Path.Combine(Path.GetDirectoryName(typeof(Comunicador).Assembly.Location), Ambiente.Serie + "2.bcm");
+                Assert.True(new GerenciamentoBiometrico().GerarArquivoTesteBiometrico(backup));
+                byte[] arquivoTeste = File.ReadAllBytes(teste);
+                File.Delete(teste);
+                Assert.Equal(new ushort[] { 0, 3000, 1500 }, Enumerable.Range(0, 3).Select(i => BitConverter.ToUInt16(arquivoTeste, 2 * i)));
+                Assert.Equal(10 + 1500 * (7 + 2 * 500), arquivoTeste.Length);
+            }
+        }
+
+        [Fact]
+        public void ListaDeUsuariosBiometricos_DaACadaUsuarioOSeuNome()
+        {
+            using (new Ambiente(Ambiente.EstadoPadrao + "FUNCIONARIO=000000001003;034567890123;PEDRO ALVES;NAO;" + Ambiente.Digital(4) + "\n"))
+            {
+                Assert.Equal(0, InterfaceNT.Conectar());
+                try
+                {
+                    MemoryStream usuarios;
+                    MemoryStream responsaveis;
+                    Sincronizador sincronizador = new Sincronizador();
+                    Assert.True(sincronizador.ObterStreamViaRede(out usuarios, true));
+                    Assert.True(sincronizador.ObterStremResponsavel(out responsaveis));
+                    List<Funcionario> lista = null;
+                    int digitais;
+                    int totalResponsaveis;
+                    Assert.True(sincronizador.ObterListaUsuariosBiometricos(usuarios, responsaveis, ref lista, out digitais, out totalResponsaveis));
+                    // Maria, who has no fingerprints, stands between them in the clock's table.
+                    Assert.Equal(new[] { "JOSE DA SILVA:True", "PEDRO ALVES:False" }, lista.Take(2).Select(f => f.Nome + ":" + f.UtilizaLeitorBio));
+                }
+                finally
+                {
+                    InterfaceNT.Desconectar();
+                }
             }
         }
 
