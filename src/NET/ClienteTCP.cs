@@ -97,6 +97,10 @@ namespace NORDARIX.NET
                     throw new NORDARIX.Exceptions.TCPTimeoutException();
                 }
                 cliente.EndConnect(testeConexao);
+            } catch {
+                // A refused or failed connection closes the client too.
+                cliente.Close();
+                throw;
             } finally {
                 // The wait handle is released on both the success and the timeout paths.
                 testeWH.Close();
@@ -109,7 +113,10 @@ namespace NORDARIX.NET
 
             //Aguarda a mensagem de OK do Relógio
             if (!AguardarResposta(timeOutSaudacao))
+            {
+                cliente.Close();
                 throw new NORDARIX.Exceptions.TCPTimeoutException();
+            }
 
             return pacoteResposta;
         }

@@ -112,6 +112,7 @@ namespace NORDARIX.NET
                 if (!pacoteRespostaSaudacao.ValidarCRC())
                 {
                     Comunicador.Instance.LogEventos.AdicionarErro("O pacote de saudação enviado pelo equipamento é inválido.");
+                    FecharConexao();
                     return 20992;
                 }
 
@@ -126,25 +127,29 @@ namespace NORDARIX.NET
                     if(BitConverter.ToInt16(pacoteRespostaLogin.Dados, 0) == 1793)
                     { 
                         Comunicador.Instance.LogEventos.AdicionarErro("A senha informada para comunicação com o equipamento é inválida.");
+                        FecharConexao();
                         return 20993;
                     }
                     else if (BitConverter.ToInt16(pacoteRespostaLogin.Dados, 0) == 1796)
                     {
                         Comunicador.Instance.LogEventos.AdicionarErro("O número de tentativas consecutivas de login foi excedido.");
+                        FecharConexao();
                         return 20996;
                     }
                     else
                     {
                         Comunicador.Instance.LogEventos.AdicionarErro(String.Format("Erro {0} ao realizar a conexão.", BitConverter.ToInt16(pacoteRespostaLogin.Dados, 0)));
+                        FecharConexao();
                         return RetornoDefs.ERRO;
                     }
                 }
 
                 // The serial is checked after login, against the greeting's serial, so a different
-                // device at the configured IP is refused; the session stays open on this path.
+                // device at the configured IP is refused. Every refusal closes the connection.
                 if (!Comunicador.Instance.Parametros.NumeroSerie.Equals(infoEquipamento.NumeroSerie))
                 {
                     Comunicador.Instance.LogEventos.AdicionarErro("O número de série do equipamento não confere.");
+                    FecharConexao();
                     return 20994;
                 }
                 else

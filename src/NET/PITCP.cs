@@ -146,11 +146,11 @@ namespace NORDARIX.NET
                             PITCPInfo pitcpInfo = new PITCPInfo(m_remoteEP, infoModulo);
                             if (OnModuloLocalizado != null)
                             {
-                                // The handler runs asynchronously on a thread-pool thread, so it
+                                // Each handler runs asynchronously on a thread-pool thread, so it
                                 // may run after this method returns and must not touch form
-                                // controls directly. With more than one subscriber BeginInvoke
-                                // throws.
-                                OnModuloLocalizado.BeginInvoke(pitcpInfo, null, null);
+                                // controls directly. BeginInvoke takes one subscriber at a time.
+                                foreach (ModuloLocalizadoDelegate handler in OnModuloLocalizado.GetInvocationList())
+                                    handler.BeginInvoke(pitcpInfo, null, null);
                             }
                         }
                     }
@@ -217,7 +217,8 @@ namespace NORDARIX.NET
                                 PITCPInfo pitcpInfo = new PITCPInfo(m_remoteEP, infoModulo);
                                 if (OnModuloLocalizado != null)
                                 {
-                                    OnModuloLocalizado.BeginInvoke(pitcpInfo, null, null);
+                                    foreach (ModuloLocalizadoDelegate handler in OnModuloLocalizado.GetInvocationList())
+                                        handler.BeginInvoke(pitcpInfo, null, null);
                                 }
                             }
                         }

@@ -50,7 +50,7 @@ namespace NORDARIX.Operacoes
                             // The retry budget is reset after every page that is read, so the
                             // limit applies to each page, not to the whole dump.
                             backoff = 30;
-                            IncrementarProgresso(i);
+                            IncrementarProgresso(1);
                             // só pra validar a resposta.
                             resposta.GetBufferPacote();
                         }

@@ -75,9 +75,10 @@ namespace NORDARIX.Operacoes
             if (caminhoDestino == null || caminhoDestino.Length < 3)
                  return 22532;
 
-            // A path without a backslash makes Substring throw here, outside the local try blocks.
-            // ExecutarOperacao's catch then returns COMUNICADOR_ERRO.
-            string diretorio = caminhoDestino.Substring(0, caminhoDestino.LastIndexOf('\\'));
+            // The folder ends at the last backslash or slash; a bare file name is in the current
+            // folder.
+            int separador = caminhoDestino.LastIndexOfAny(new char[] { '\\', '/' });
+            string diretorio = separador < 0 ? "." : caminhoDestino.Substring(0, separador);
 
             // The target folder must already exist and is not created here.
             if (!Directory.Exists(diretorio))

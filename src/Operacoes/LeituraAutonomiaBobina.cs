@@ -55,10 +55,9 @@ namespace NORDARIX.Operacoes
                     AdicionarStatus(string.Format("Tamanho da bobina restante: {0} metros", tamanhoBobinaEm_mm / 10000u), -1, 17300);
                     // A zero receipt count is shown as "< 12" instead of a number.
                     AdicionarStatus("Quantidade de comprovantes impressos: " + (totalComprovantesImpressos > 0u ? totalComprovantesImpressos.ToString() : "< 12"), -1, 17301);
-                    // The lines-per-receipt division is integer, so the average is truncated
-                    // before scaling; e.g. 700 lines over 40 receipts gives 17, then 35 * 17 / 10
-                    // = 59.50 mm.
-                    AdicionarStatus("Tamanho médio do comprovante: " + (totalComprovantesImpressos > 0u ? string.Format("{0:n2} mm", 35f * (totalLinhasImpressas / totalComprovantesImpressos) / 10f) : "---"), -1, 17302);
+                    // The average keeps its fraction; e.g. 700 lines over 40 receipts gives
+                    // 35 * 700 / 40 / 10 = 61.25 mm.
+                    AdicionarStatus("Tamanho médio do comprovante: " + (totalComprovantesImpressos > 0u ? string.Format("{0:n2} mm", 35f * totalLinhasImpressas / totalComprovantesImpressos / 10f) : "---"), -1, 17302);
                     Comunicador.Instance.Parametros.TimeOut = "i";
                     return RetornoDefs.RETORNO_OK;
                 }

@@ -43,8 +43,8 @@ namespace NORDARIX.USBDevice
 
             
             // A top-level form cannot be added to another control's Controls, so TopLevel must be
-            // cleared before the Add below.
-            this.TopLevel = false;
+            // cleared before the Add below; without a parent it stays a top-level modal dialog.
+            this.TopLevel = (parentControl == null);
             this.parentControl = parentControl;
             if (parentControl != null)
             {

@@ -510,6 +510,11 @@ namespace NORDARIX.USBDevice
                 }
                 this._altF4Pressed = false;
             }
+            // The host's Move hook that Shown added goes when the form closes.
+            if (!e.Cancel && parentControl != null && parentControl.Parent != null && parentControl.Parent.Parent != null)
+            {
+                parentControl.Parent.Parent.Move -= FPenDriveList_Move;
+            }
         }
 
         private void btnOK_Click(object sender, EventArgs e)
@@ -541,7 +546,7 @@ namespace NORDARIX.USBDevice
         /// <summary>
         /// Places the form over parentControl in screen coordinates. It needs a parent for
         /// PointToScreen. The grandparent's Move is hooked so the form follows when the host window
-        /// moves, and the hook is added on every Shown.
+        /// moves; the hook is added on every Shown and removed when the form closes.
         /// </summary>
         private void FPenDriveList_Shown(object sender, EventArgs e)
         {
