@@ -314,9 +314,9 @@ namespace NORDARIX
 
         /// <summary>
         /// Splits base64 data into 499-byte templates and encodes each one again. For example, 998
-        /// bytes give 2 templates, while 1000 bytes leave a remainder of 2 and return 22532.
-        /// Invalid or null base64 also returns 22532 with an empty array. An empty string decodes
-        /// to 0 bytes and returns OK with no templates.
+        /// bytes give 2 templates, while 1000 bytes leave a remainder of 2 and return
+        /// ERRO_PARAMETRO_INVALIDO. Invalid or null base64 also returns it with an empty array. An
+        /// empty string decodes to 0 bytes and returns OK with no templates.
         /// </summary>
         public int ConverterParaTemplateIndividual(string templatesConcatenados, out string[] templatesIndividuias)
         {
@@ -326,9 +326,9 @@ namespace NORDARIX
             try {
                 templatesConcatenadosBytes = Convert.FromBase64String(templatesConcatenados);
                 if (templatesConcatenadosBytes.Length % 499 != 0)
-                    return 22532;
+                    return RetornoDefs.ERRO_PARAMETRO_INVALIDO;
             }catch {
-                return 22532;
+                return RetornoDefs.ERRO_PARAMETRO_INVALIDO;
             }
             int qtdTemplates = templatesConcatenadosBytes.Length / 499;
             templatesIndividuias = new string[qtdTemplates];

@@ -34,9 +34,9 @@ namespace NORDARIX.Atualizacao
                 if (String.IsNullOrEmpty(caminhoNomearquivo))
                 {
                     Comunicador.Instance.LogEventos.AdicionarErro(String.Format("O Arquivo para o equipamento {0} não foi corretamente criado.", Comunicador.Instance.Parametros.NumeroSerie));
-                    // An empty path is reported with the same code, 21249, as a write exception.
-                    Exportacao.setValoresParaExp("ERR", 21249, "Erro ao gravar arquivo XML", false);
-                    return 21249;
+                    // An empty path is reported with the same code as a write exception.
+                    Exportacao.setValoresParaExp("ERR", RetornoDefs.ERRO_GRAVARARQUIVOXML, "Erro ao gravar arquivo XML", false);
+                    return RetornoDefs.ERRO_GRAVARARQUIVOXML;
                 }
                 dataset.WriteXml(caminhoNomearquivo);
                 return RetornoDefs.RETORNO_OK;
@@ -44,8 +44,8 @@ namespace NORDARIX.Atualizacao
             catch (Exception ex)
             {
                 Comunicador.Instance.LogEventos.AdicionarExcecao(string.Format("Erro ao salvar o arquivo do equipamento {0}.", Comunicador.Instance.Parametros.NumeroSerie), ex);
-                Exportacao.setValoresParaExp("ERR", 21249, "Erro ao gravar arquivo XML", false);
-                return 21249;
+                Exportacao.setValoresParaExp("ERR", RetornoDefs.ERRO_GRAVARARQUIVOXML, "Erro ao gravar arquivo XML", false);
+                return RetornoDefs.ERRO_GRAVARARQUIVOXML;
             }
         }
 
@@ -59,8 +59,8 @@ namespace NORDARIX.Atualizacao
             catch (Exception ex)
             {
                 Comunicador.Instance.LogEventos.AdicionarExcecao(string.Format("Erro ao carregar o arquivo do equipamento {0}.", Comunicador.Instance.Parametros.NumeroSerie), ex);
-                Exportacao.setValoresParaExp("ERR", 21249, "Erro ao gravar arquivo XML", false);
-                return 21249;
+                Exportacao.setValoresParaExp("ERR", RetornoDefs.ERRO_GRAVARARQUIVOXML, "Erro ao gravar arquivo XML", false);
+                return RetornoDefs.ERRO_GRAVARARQUIVOXML;
             }
         }
         public int CarregaArquivoPRV(DataSet dataset, String caminhoNomeArquivo)
@@ -79,7 +79,7 @@ namespace NORDARIX.Atualizacao
                 Funcionario funcionario = new Funcionario();
 
                 // Characters 5-9 of the serial number are read as an integer; a short or
-                // non-numeric serial throws and returns 21249.
+                // non-numeric serial throws and returns ERRO_GRAVARARQUIVOXML.
                 int serial = Convert.ToInt32(Comunicador.Instance.Parametros.NumeroSerie.Substring(5, 5));
 
                 //Os equipamentos com serial 389 ou 390 não trabalham com leitora biométrica
@@ -118,10 +118,10 @@ namespace NORDARIX.Atualizacao
                         }
                     }
                     // The check runs before each row is added, so at most 3000 rows are loaded; a
-                    // 3001st line returns 21297.
+                    // 3001st line returns ERRO_AT_QUANT_MAX_ATINGIDO_FUNCIONARIO.
                     if (dataset.Tables[0].Rows.Count >= 3000)
                     {
-                        return 21297;
+                        return RetornoDefs.ERRO_AT_QUANT_MAX_ATINGIDO_FUNCIONARIO;
                     }
                     retorno = AdicionarRegistro(dataset, funcionario, "");
                     if (retorno != RetornoDefs.RETORNO_OK)
@@ -149,8 +149,8 @@ namespace NORDARIX.Atualizacao
             catch (Exception ex)
             {
                 Comunicador.Instance.LogEventos.AdicionarExcecao(string.Format("Erro ao carregar o arquivo funcionários do equipamento {0}.", Comunicador.Instance.Parametros.NumeroSerie), ex);
-                Exportacao.setValoresParaExp("ERR", 21249, "Erro ao gravar arquivo XML", false);
-                return 21249;
+                Exportacao.setValoresParaExp("ERR", RetornoDefs.ERRO_GRAVARARQUIVOXML, "Erro ao gravar arquivo XML", false);
+                return RetornoDefs.ERRO_GRAVARARQUIVOXML;
             }
             finally
             {
@@ -178,8 +178,8 @@ namespace NORDARIX.Atualizacao
             catch (Exception ex)
             {
                 Comunicador.Instance.LogEventos.AdicionarExcecao(string.Format("Erro ao adicionar um registro ao arquivo do equipamento {0}.", Comunicador.Instance.Parametros.NumeroSerie), ex);
-                Exportacao.setValoresParaExp("ERR", 21249, "Erro ao gravar arquivo XML", false);
-                return 21249;
+                Exportacao.setValoresParaExp("ERR", RetornoDefs.ERRO_GRAVARARQUIVOXML, "Erro ao gravar arquivo XML", false);
+                return RetornoDefs.ERRO_GRAVARARQUIVOXML;
             }
         }
 

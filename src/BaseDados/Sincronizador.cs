@@ -48,8 +48,8 @@ namespace NORDARIX.BaseDados
         }
 
         /// <summary>
-        /// Expects a 32-byte header followed by a whole number of 269-byte frames; returns 21504
-        /// when the stream does not fit that shape.
+        /// Expects a 32-byte header followed by a whole number of 269-byte frames; returns
+        /// ERRO_SINC_STREAM_INVALIDO when the stream does not fit that shape.
         /// </summary>
         private int ObterMemoria(Stream stream, ref byte[] pMemoria)
         {
@@ -60,7 +60,7 @@ namespace NORDARIX.BaseDados
                 if ((stream.Length - 32) % 269 != 0)
                 {
                     Comunicador.Instance.LogEventos.AdicionarErro("Não foi possível gerar a base de dados, stream inválido.");
-                    return 21504;
+                    return RetornoDefs.ERRO_SINC_STREAM_INVALIDO;
                 }
                 pMemoria = new byte[0];
                 // Skips the 32-byte header written by the network read methods.
@@ -490,8 +490,8 @@ namespace NORDARIX.BaseDados
             }
             catch
             {
-                // Any parsing failure returns 20736 and an empty list.
-                return 20736;
+                // Any parsing failure returns ERRO_COMUNICADOR_ERRO_GERAL and an empty list.
+                return RetornoDefs.ERRO_COMUNICADOR_ERRO_GERAL;
             }
             return RetornoDefs.RETORNO_OK;
         

@@ -84,7 +84,7 @@ namespace NORDARIX.NET
                     // parameters selects the device.
                     if (!pitcp.LocalizarREP(2000, Comunicador.Instance.Parametros.NumeroSerie, out pitcpInfo))
                     {
-                        return 20741;
+                        return RetornoDefs.ERRO_COMUNICADOR_REP_NAO_ENCONTRADO;
                     }
                     enderecoIP = pitcpInfo.IP;
                 }
@@ -113,7 +113,7 @@ namespace NORDARIX.NET
                 {
                     Comunicador.Instance.LogEventos.AdicionarErro("O pacote de saudação enviado pelo equipamento é inválido.");
                     FecharConexao();
-                    return 20992;
+                    return RetornoDefs.ERRO_PACOTE_REC_INVALIDO;
                 }
 
                 infoEquipamento = Modelo.FactoryModelo.getInfoREP(pacoteRespostaSaudacao);
@@ -124,17 +124,17 @@ namespace NORDARIX.NET
                 // ToInt16 throw, which reaches the catch below.
                 if (pacoteRespostaLogin.Dados.Length != 2 || BitConverter.ToInt16(pacoteRespostaLogin.Dados, 0) != 0)
                 {
-                    if(BitConverter.ToInt16(pacoteRespostaLogin.Dados, 0) == 1793)
+                    if(BitConverter.ToInt16(pacoteRespostaLogin.Dados, 0) == ProtocoloDefs.RET_PROTOCOLO_SENHA_INVALIDA)
                     { 
                         Comunicador.Instance.LogEventos.AdicionarErro("A senha informada para comunicação com o equipamento é inválida.");
                         FecharConexao();
-                        return 20993;
+                        return RetornoDefs.ERRO_LOGIN_SENHA_INVALIDA;
                     }
-                    else if (BitConverter.ToInt16(pacoteRespostaLogin.Dados, 0) == 1796)
+                    else if (BitConverter.ToInt16(pacoteRespostaLogin.Dados, 0) == ProtocoloDefs.RET_PROTOCOLO_NUMEROTENTATIVAS_EXCEDIDA)
                     {
                         Comunicador.Instance.LogEventos.AdicionarErro("O número de tentativas consecutivas de login foi excedido.");
                         FecharConexao();
-                        return 20996;
+                        return RetornoDefs.ERRO_LOGIN_NUMEROTENTATIVAS;
                     }
                     else
                     {
@@ -150,7 +150,7 @@ namespace NORDARIX.NET
                 {
                     Comunicador.Instance.LogEventos.AdicionarErro("O número de série do equipamento não confere.");
                     FecharConexao();
-                    return 20994;
+                    return RetornoDefs.ERRO_NUMERO_SERIE;
                 }
                 else
                 {

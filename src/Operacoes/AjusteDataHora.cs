@@ -13,7 +13,7 @@ namespace NORDARIX.Operacoes
     {
         protected override int ExecutarOperacao()
         {
-            AtribuirTextoProgresso("Aguarde...", 16688);
+            AtribuirTextoProgresso("Aguarde...", ErroDefs.ERR_ESPERA_COMANDO);
             AtribuirProgressoMaximo(1);
 
             try
@@ -35,8 +35,8 @@ namespace NORDARIX.Operacoes
                     if (resultado != RetornoDefs.RETORNO_OK)
                     {
                         AtribuirTextoProgresso(string.Format("Ocorreu um erro ( {0} ) ao ajustar a data e a hora do equipamento.", resultado.ToString("x2")), 16448);
-                        AtribuirTextoErro("Erro no comunicador", 20736);
-                        return 20736;
+                        AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                        return ErroDefs.COMUNICADOR_ERRO;
                     }
                     AtribuirTextoProgresso(String.Format("Horário do REP nº {0} ajustado para: {1} {2}",
                                                          Comunicador.Instance.Parametros.NumeroSerie,
@@ -53,8 +53,8 @@ namespace NORDARIX.Operacoes
             {
                 AtribuirTextoProgresso("Não foi possível ajustar a data e a hora do equipamento.", 16448);
                 ExibirMensagemErro(e);
-                AtribuirTextoErro("Erro no comunicador", 20736);
-                return 20736;
+                AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                return ErroDefs.COMUNICADOR_ERRO;
             }
         }
     }

@@ -50,8 +50,9 @@ namespace NORDARIX.Operacoes
         }
 
         /// <summary>
-        /// Returns RETORNO_OK, or 21297 when the employee list was cut at the clock's maximum but
-        /// the rest of the run succeeded; any other value is an error code.
+        /// Returns RETORNO_OK, or ERRO_AT_QUANT_MAX_ATINGIDO_FUNCIONARIO when the employee list was
+        /// cut at the clock's maximum but the rest of the run succeeded; any other value is an
+        /// error code.
         /// </summary>
         protected override int ExecutarOperacao()
         {
@@ -73,9 +74,9 @@ namespace NORDARIX.Operacoes
                 if (!Util.VerificarExisteDiretorio(Util.PutSlash(caminhoArquivosAtualizacao), Comunicador.Instance.LogEventos))
                 {
                     AtribuirTextoProgresso("Diretório inválido", 16389);
-                    ExibirMensagemErro(21248);
+                    ExibirMensagemErro(RetornoDefs.ERRO_DIRETORIOINVALIDO);
                     AtribuirProgresso(1);
-                    return 21248;
+                    return RetornoDefs.ERRO_DIRETORIOINVALIDO;
                 }
                 ret = TratarArquivoConfigurcao(caminhoArquivosAtualizacao, configurarLeitores, configurarModelo);
                 if (ret != RetornoDefs.RETORNO_OK)
@@ -101,9 +102,10 @@ namespace NORDARIX.Operacoes
                         return ret;
                     }
                     ret = TratarArquivoFuncionario(caminhoArquivosAtualizacao);
-                    // 21297 is not fatal here: the excess employees are dropped, a warning is
-                    // shown and the run goes on, but the final return still carries 21297.
-                    if (ret == 21297)
+                    // ERRO_AT_QUANT_MAX_ATINGIDO_FUNCIONARIO is not fatal here: the excess
+                    // employees are dropped, a warning is shown and the run goes on, but the final
+                    // return still carries it.
+                    if (ret == RetornoDefs.ERRO_AT_QUANT_MAX_ATINGIDO_FUNCIONARIO)
                     {
                         AdicionarStatus("O número máximo de funcionários foi ultrapassado. O excesso foi ignorado.", Defs.Function.FUNCTION_ADDTEXT_TYPE_WARNING, 17207);
                         resultadoErrorMemoriaMaxima = true;
@@ -161,15 +163,15 @@ namespace NORDARIX.Operacoes
                 {
                     return ret;
                 }
-                return resultadoErrorMemoriaMaxima ? 21297 : RetornoDefs.RETORNO_OK;
+                return resultadoErrorMemoriaMaxima ? RetornoDefs.ERRO_AT_QUANT_MAX_ATINGIDO_FUNCIONARIO : RetornoDefs.RETORNO_OK;
             }
             catch (Exception ex)
             {
                 AtribuirTextoProgresso("Não foi possível atualizar o equipamento.", 16401);
                 Comunicador.Instance.LogEventos.AdicionarExcecao("Erro ao atualizar o equipamento.", ex);
                 ExibirMensagemErro(ex);
-                AtribuirTextoErro("Erro no comunicador", 20736);
-                return 20736;
+                AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                return ErroDefs.COMUNICADOR_ERRO;
             }
         }
 
@@ -232,7 +234,7 @@ namespace NORDARIX.Operacoes
                 dsFuncionario = new DataSet("FuncionariosPRV");
                 funcXML.MontaXMLPadrao(dsFuncionario);
                 ret = funcXML.CarregaArquivoPRV(dsFuncionario, caminhoNomeArquivo);
-                if (ret == 21297)
+                if (ret == RetornoDefs.ERRO_AT_QUANT_MAX_ATINGIDO_FUNCIONARIO)
                     resultadoErrorMemoriaMaxima = true;
                 else if (ret != RetornoDefs.RETORNO_OK)
                 {
@@ -251,7 +253,7 @@ namespace NORDARIX.Operacoes
                 else
                 {
                     Comunicador.Instance.LogEventos.AdicionarErro(String.Format("O Arquivo para o equipamento {0} não foi corretamente lido.", Comunicador.Instance.Parametros.NumeroSerie));
-                    return 21250;
+                    return RetornoDefs.ERRO_LERARQUIVOXML;
                 }
                 AtribuirProgresso(3);
                 AtribuirTextoProgresso("Comparando base.", 16647);
@@ -331,7 +333,7 @@ namespace NORDARIX.Operacoes
                 dsFuncionario = new DataSet("FuncionariosPRV");
                 funcXML.MontaXMLPadrao(dsFuncionario);
                 ret = funcXML.CarregaArquivoPRV(dsFuncionario, caminhoNomeArquivo);
-                if (ret == 21297)
+                if (ret == RetornoDefs.ERRO_AT_QUANT_MAX_ATINGIDO_FUNCIONARIO)
                     resultadoErrorMemoriaMaxima = true;
                 else if (ret != RetornoDefs.RETORNO_OK)
                 {
@@ -366,7 +368,7 @@ namespace NORDARIX.Operacoes
             // The truncation code is only returned after the command list is built, so the
             // employees that were kept are still sent.
             if (resultadoErrorMemoriaMaxima)
-                return 21297;
+                return RetornoDefs.ERRO_AT_QUANT_MAX_ATINGIDO_FUNCIONARIO;
             return RetornoDefs.RETORNO_OK;
         }
 
@@ -392,8 +394,8 @@ namespace NORDARIX.Operacoes
                     // Obtem o stream de dados do relógio com as informações para atualização
                     if (!sincroniza.ObterStreamViaRede(out arquivo, true))
                     {
-                        AtribuirTextoErro("Erro ao atualizar funcionário", 21296);
-                        return 21296;
+                        AtribuirTextoErro("Erro ao atualizar funcionário", RetornoDefs.ERRO_AT_FUNCIONARIO);
+                        return RetornoDefs.ERRO_AT_FUNCIONARIO;
                     }
                     // Executa a sincronização da base de dados local
                     ret = sincroniza.GerarBaseDados(arquivo);
@@ -497,7 +499,7 @@ namespace NORDARIX.Operacoes
                 Comunicador.Instance.LogEventos.AdicionarExcecao(String.Format("Erro ao gravar dados no pendrive do equipamento {0}.", Comunicador.Instance.Parametros.NumeroSerie), ex);
                 AdicionarStatus("Falha atualização de funcionários.", Defs.Function.FUNCTION_ADDTEXT_TYPE_WARNING, 17170);
                 AtribuirTextoErro("Erro ao atualizar funcionário(pendrive)", 21297);
-                return 21257;
+                return RetornoDefs.ERRO_AT_PENDRIVE;
             }
         }
 
@@ -561,8 +563,8 @@ namespace NORDARIX.Operacoes
                             else
                             {
                                 AtribuirTextoProgresso(string.Format("Ocorreu um erro ( {0} ) o atualizar o equipamento.", BitConverter.ToInt16(pacote.Dados, 0).ToString("x2")), 16451);
-                                AtribuirTextoErro("Erro no comunicador", 20736);
-                                return 20736;
+                                AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                                return ErroDefs.COMUNICADOR_ERRO;
                             }
                         }
                     }
@@ -587,7 +589,7 @@ namespace NORDARIX.Operacoes
                 Comunicador.Instance.LogEventos.AdicionarExcecao(string.Format("Erro via rede oo equipamento {0}.", Comunicador.Instance.Parametros.NumeroSerie), ex);
                 AtribuirTextoProgresso("Falha na atualização do equipamento.", 16403);
                 AtribuirTextoErro("Erro ao atualizar funcionário(rede)", 21298);
-                return 21264;
+                return RetornoDefs.ERRO_AT_REDE;
             }
         }
 
@@ -638,8 +640,8 @@ namespace NORDARIX.Operacoes
             {
                 Comunicador.Instance.LogEventos.AdicionarExcecao(String.Format("Erro gerar script de configuração para o equipamento {0}.", Comunicador.Instance.Parametros.NumeroSerie), ex);
                 AdicionarStatus("Falha atualização de configuração.", Defs.Function.FUNCTION_ADDTEXT_TYPE_WARNING, 17154);
-                AtribuirTextoErro("Erro ao atualizar empresa", 21280);
-                return 21280;
+                AtribuirTextoErro("Erro ao atualizar empresa", RetornoDefs.ERRO_AT_EMPRESA);
+                return RetornoDefs.ERRO_AT_EMPRESA;
             }
         }
 
@@ -661,7 +663,7 @@ namespace NORDARIX.Operacoes
             if (param != null)
             {
                 // Byte.Parse throws on a non-numeric or out-of-range value. The exception reaches
-                // CriarListaComandoConfiguracao and returns 21280.
+                // CriarListaComandoConfiguracao and returns ERRO_AT_EMPRESA.
                 configLeitores.TipoCodificacaoCracha = Byte.Parse(param.ValorLidoArquivo);
             }
             param = atualizacaoConfiguracao.GetParametro("MascaraCracha");
@@ -713,7 +715,7 @@ namespace NORDARIX.Operacoes
                 {
                     // Only the first line is read, split on ';' into type, CPF/CNPJ, CEI, company
                     // name and work location. Extra columns are ignored. An empty file makes linha
-                    // null and ends in the 21280 path.
+                    // null and ends in the ERRO_AT_EMPRESA path.
                     String linha = stReader.ReadLine();
                     String[] colunas = linha.Split(';');
                     Empregador empregador = new Empregador();
@@ -757,8 +759,8 @@ namespace NORDARIX.Operacoes
             catch (Exception ex)
             {
                 Comunicador.Instance.LogEventos.AdicionarExcecao(String.Format("Erro gerar script de empresa para o equipamento {0}.", Comunicador.Instance.Parametros.NumeroSerie), ex);
-                AtribuirTextoErro("Erro ao atualizar empresa", 21280);
-                return 21280;
+                AtribuirTextoErro("Erro ao atualizar empresa", RetornoDefs.ERRO_AT_EMPRESA);
+                return RetornoDefs.ERRO_AT_EMPRESA;
             }
         }
 
@@ -836,8 +838,8 @@ namespace NORDARIX.Operacoes
             catch (Exception )
             {
                 AdicionarStatus("Falha atualização de funcionário.", Defs.Function.FUNCTION_ADDTEXT_TYPE_WARNING, 17172);
-                AtribuirTextoErro("Erro ao atualizar funcionário", 21296);
-                return 21296;
+                AtribuirTextoErro("Erro ao atualizar funcionário", RetornoDefs.ERRO_AT_FUNCIONARIO);
+                return RetornoDefs.ERRO_AT_FUNCIONARIO;
             }
         }
     }

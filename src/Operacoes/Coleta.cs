@@ -27,7 +27,7 @@ namespace NORDARIX.Operacoes
 
         protected override int ExecutarOperacao()
         {
-            AtribuirTextoProgresso("Aguarde...", 16688);
+            AtribuirTextoProgresso("Aguarde...", ErroDefs.ERR_ESPERA_COMANDO);
             AtribuirProgressoMaximo(1);
 
             try
@@ -93,8 +93,8 @@ namespace NORDARIX.Operacoes
             {
                 AtribuirTextoProgresso("Não foi possível efetuar a coleta.", 16407);
                 ExibirMensagemErro(e);
-                AtribuirTextoErro("Erro no comunicador", 20736);
-                return 20736;
+                AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                return ErroDefs.COMUNICADOR_ERRO;
             }
         }
     }

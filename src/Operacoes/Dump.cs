@@ -38,7 +38,7 @@ namespace NORDARIX.Operacoes
                         // These two commands mean the device has not answered yet. Each one uses
                         // up one retry and waits 200 ms, so a page can wait about 6 s before the
                         // dump gives up.
-                        if ((resposta.Comando == 0x56) || (resposta.Comando == 0x50))
+                        if ((resposta.Comando == Protocolo.ProtocoloDefs.COMANDO_ERRO_CRYPTO) || (resposta.Comando == Protocolo.ProtocoloDefs.COMANDO_ERRO_AUTENTICACAO))
                         {
                             backoff--;
                             Comunicador.Instance.LogEventos.AdicionarInformacao("Numero de tentativa coleta: " + backoff.ToString());
@@ -78,8 +78,8 @@ namespace NORDARIX.Operacoes
                     0x4019);
                 ExibirMensagemErro(ex);
                 Comunicador.Instance.LogEventos.AdicionarExcecao("Erro Dump", ex);
-                AtribuirTextoErro("Erro no comunicador", (0x5100)); //0x5100 = ERRO GERAL
-                return 0x5100; //0x5100 = ERRO GERAL
+                AtribuirTextoErro("Erro no comunicador", Defs.ErroDefs.COMUNICADOR_ERRO);
+                return Defs.ErroDefs.COMUNICADOR_ERRO;
             }
         }
 

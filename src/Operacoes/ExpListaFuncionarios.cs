@@ -71,9 +71,9 @@ namespace NORDARIX.Operacoes
 
             string caminhoDestino = Comunicador.Instance.Parametros.CaminhoArquivo;
 
-            // A null path or one shorter than 3 characters returns 22532.
+            // A null path or one shorter than 3 characters returns ERRO_PARAMETRO_INVALIDO.
             if (caminhoDestino == null || caminhoDestino.Length < 3)
-                 return 22532;
+                 return RetornoDefs.ERRO_PARAMETRO_INVALIDO;
 
             // The folder ends at the last backslash or slash; a bare file name is in the current
             // folder.
@@ -82,7 +82,7 @@ namespace NORDARIX.Operacoes
 
             // The target folder must already exist and is not created here.
             if (!Directory.Exists(diretorio))
-                return 21248;
+                return RetornoDefs.ERRO_DIRETORIOINVALIDO;
 
             Sincronizador sinc;
             MemoryStream stream;

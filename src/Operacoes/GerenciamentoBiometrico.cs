@@ -46,7 +46,7 @@ namespace NORDARIX.Operacoes
         {
             String caminhoDoArquivo = Comunicador.Instance.Parametros.CaminhoArquivo;
             // The path must have at least 3 characters and an existing directory. Otherwise the
-            // caller reports failure with code 21248.
+            // caller reports failure with ERRO_DIRETORIOINVALIDO.
             if (caminhoDoArquivo != null && caminhoDoArquivo.Length >= 3)
             {
                 String diretorio = Path.GetDirectoryName(caminhoDoArquivo);
@@ -117,7 +117,7 @@ namespace NORDARIX.Operacoes
                 if (!executaBackupRestoreWeb())
                 {
                     AtribuirTextoProgresso("Falha ao executar Backup/Restore Web. Verifique o caminho informado.", 16454);
-                    return 21248;
+                    return Defs.RetornoDefs.ERRO_DIRETORIOINVALIDO;
                 }
                 else
                     return Defs.RetornoDefs.RETORNO_OK;
@@ -153,7 +153,7 @@ namespace NORDARIX.Operacoes
             {
                 Int16 erro;
                 Biometria arquivoBio    = new NORDARIX.GB.Biometria();
-                erroCode = 22017;
+                erroCode = Defs.RetornoDefs.ERRO_EXECUTAR_BACKUP_DIGITAL;
 
                 // Cria o arquivo de gravacao
                 if (caminhoNomeArquivo.Length > 3)
@@ -170,7 +170,7 @@ namespace NORDARIX.Operacoes
                     arquivoBio.QtdDigitaisPorFuncionario = 5;
                     arquivoBio.QtdFuncionarios          = (ushort)(listaFuncionariosBiometricos.Count - totalResponsaveis);
                     arquivoBio.QtdResponsaveis          = (ushort)(this.totalResponsaveis);
-                    arquivoBio.TamanhoTemplate          = 498;
+                    arquivoBio.TamanhoTemplate          = Biometria.TAM_DIGITAL;
                     arquivoBio.GravarCabecalho();
 
                     // The maximum is one above the user count, so the bar only completes after the
@@ -206,7 +206,7 @@ namespace NORDARIX.Operacoes
                             }
                             else
                             {
-                                Byte[] digital = respostaDigitalPacote.GetDadosReader().ReadBytes(500);
+                                Byte[] digital = respostaDigitalPacote.GetDadosReader().ReadBytes(Biometria.TAM_REGISTRO_BIO);
                                 regFuncionario.AddDigital(digital);
                                 // The failure counter counts consecutive failures only, so each
                                 // success resets it.
@@ -254,11 +254,11 @@ namespace NORDARIX.Operacoes
         /// <returns>Resultado da operacao</returns>
         private Boolean CarregarListaUsuarios(out int erroCode)
         {
-            erroCode = 22018;
+            erroCode = Defs.RetornoDefs.ERRO_CARREGAR_LISTA_BACKUP_DIGITAL;
             try
             {
                 AtribuirProgressoMaximo(3);
-                AtribuirTextoProgresso("Carregando lista de usuários...", 16662);
+                AtribuirTextoProgresso("Carregando lista de usuários...", Defs.ErroDefs.ERR_DEBUG);
 
                 // In USB mode nothing is loaded here, and the method returns true with the list
                 // unchanged.
@@ -463,7 +463,7 @@ namespace NORDARIX.Operacoes
 
         private Boolean GravarRegistroBioResponsaveis(ref int totalDigitaisLidas, ref Boolean fimArquivo, Biometria arquivoBiometrico, out int erroCode)
         {
-            erroCode = 22020;
+            erroCode = Defs.RetornoDefs.ERRO_EXECUTAR_RESTORE_RESP_DIGITAL;
             try
             {
                 int erroSequencial = 0;
@@ -499,10 +499,10 @@ namespace NORDARIX.Operacoes
                             erro16 = respostaPacote.GetDadosReader().ReadInt16();
                             if (erro16 != Defs.RetornoDefs.RETORNO_OK)
                             {
-                                // Code 2306 means the supervisor is not registered on the device.
-                                // The record is skipped with an alert, and since erro is false,
-                                // continue leaves the retry loop.
-                                if (erro16 == 2306)
+                                // RET_RESPONSAVEL_NAO_CADASTRADO means the supervisor is not
+                                // registered on the device. The record is skipped with an alert,
+                                // and since erro is false, continue leaves the retry loop.
+                                if (erro16 == ProtocoloDefs.RET_RESPONSAVEL_NAO_CADASTRADO)
                                 {
                                     Comunicador.Instance.LogEventos.AdicionarInformacao("O responsável " + regFuncionario.Pis + " não esta cadastrado no REP e por isso a digital não pode ser restaurada.");
                                     totalAlerta++;
@@ -548,7 +548,7 @@ namespace NORDARIX.Operacoes
 
         private Boolean GravarRegistroBioFuncionariosREP(ref int totalDigitaisLidas, ref Boolean fimArquivo, Biometria arquivoBiometrico, out int erroCode)
         {
-            erroCode = 22019;
+            erroCode = Defs.RetornoDefs.ERRO_EXECUTAR_RESTORE_FUNC_DIGITAL;
             try
             {
                 int erroSequencial = 0;
@@ -596,16 +596,17 @@ namespace NORDARIX.Operacoes
                             Int16 erro16 = respostaPacote.GetDadosReader().ReadInt16();
                             if (erro16 != Defs.RetornoDefs.RETORNO_OK)
                             {
-                                // Code 1028 means not registered on the device, and 1029 means the
-                                // maximum number of fingerprints was reached. Both skip the record
-                                // with an alert instead of retrying.
-                                if (erro16 == 1028)
+                                // RET_MT_FUNC_NAO_CAD means not registered on the device, and
+                                // RET_MT_QTD_DIG_FUNC_EXCEDIDA means the maximum number of
+                                // fingerprints was reached. Both skip the record with an alert
+                                // instead of retrying.
+                                if (erro16 == ProtocoloDefs.RET_MT_FUNC_NAO_CAD)
                                 {
                                     Comunicador.Instance.LogEventos.AdicionarInformacao("O funcionário " + regFuncionario.Pis + " não esta cadastrado no REP e por isso a digital não pode ser restaurada.");
                                     totalAlerta++;
                                     continue;
                                 }
-                                else if (erro16 == 1029)
+                                else if (erro16 == ProtocoloDefs.RET_MT_QTD_DIG_FUNC_EXCEDIDA)
                                 {
                                     Comunicador.Instance.LogEventos.AdicionarInformacao("O funcionário " + regFuncionario.Pis + " atingiu o número máximo de digitais.");
                                     totalAlerta++;
@@ -740,14 +741,14 @@ namespace NORDARIX.Operacoes
             try
             {
                 // For example, a record with 5 fingerprints gives 3000 / 5 = 600.
-                totalFuncionarios = (int)TOTAL_DIGITAIS_ARQUIVO_TESTE / regFuncionario.getDigitais().Count;
+                totalFuncionarios = TOTAL_DIGITAIS_ARQUIVO_TESTE / regFuncionario.getDigitais().Count;
                 indice = 1;
 
                 arquivoBiometrico.QtdDigitais             = (ushort) TOTAL_DIGITAIS_ARQUIVO_TESTE;
                 arquivoBiometrico.QtdDigitaisPorFuncionario= 5;
                 arquivoBiometrico.QtdFuncionarios         = (ushort) totalFuncionarios;
                 arquivoBiometrico.QtdResponsaveis         = 0;
-                arquivoBiometrico.TamanhoTemplate         = 498;
+                arquivoBiometrico.TamanhoTemplate         = Biometria.TAM_DIGITAL;
                 arquivoBiometrico.GravarCabecalho();
                 while (totalFuncionarios > 0)
                 {

@@ -25,7 +25,7 @@ namespace NORDARIX.Operacoes
 
         protected override int ExecutarOperacao()
         {
-            AtribuirTextoProgresso("Aguarde...", 16688);
+            AtribuirTextoProgresso("Aguarde...", ErroDefs.ERR_ESPERA_COMANDO);
             AtribuirProgressoMaximo(1);
             try
             {
@@ -68,10 +68,10 @@ namespace NORDARIX.Operacoes
             }
             catch (Exception ex)
             {
-                AtribuirTextoProgresso("Não foi possível obter a data e a hora do equipamento.", 16453);
+                AtribuirTextoProgresso("Não foi possível obter a data e a hora do equipamento.", ErroDefs.ERR_COLETANDO_DATAHORA);
                 ExibirMensagemErro(ex);
-                AtribuirTextoErro("Erro no comunicador", 20736);
-                return 20736;
+                AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                return ErroDefs.COMUNICADOR_ERRO;
             }
         }
 
@@ -103,7 +103,7 @@ namespace NORDARIX.Operacoes
         /// </summary>
         public uint TotalComprovantes()
         {
-            uint num = (totalComprovantesImpressos != 0U && totalLinhasImpressas != 0U) ? totalLinhasImpressas / totalComprovantesImpressos : 9U;
+            uint num = (totalComprovantesImpressos != 0U && totalLinhasImpressas != 0U) ? totalLinhasImpressas / totalComprovantesImpressos : TAMANHO_MEDIO_COMPROVANTE;
             return tamanhoBobinaEm_mm / (ALTURA_LINHA_COMPROVANTE * num);
         }
     }

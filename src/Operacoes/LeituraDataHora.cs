@@ -13,7 +13,7 @@ namespace NORDARIX.Operacoes {
                 
         protected override int ExecutarOperacao() {
 
-            AtribuirTextoProgresso("Aguarde...", 16688);
+            AtribuirTextoProgresso("Aguarde...", ErroDefs.ERR_ESPERA_COMANDO);
             AtribuirProgressoMaximo(1);
 
             try {
@@ -44,10 +44,10 @@ namespace NORDARIX.Operacoes {
                 }
             }
             catch (Exception e) {
-                AtribuirTextoProgresso("Não foi possível obter a data e a hora do equipamento.", 16453);
+                AtribuirTextoProgresso("Não foi possível obter a data e a hora do equipamento.", ErroDefs.ERR_COLETANDO_DATAHORA);
                 ExibirMensagemErro(e);
-                AtribuirTextoErro("Erro no comunicador", 0x5100);
-                return 0x5100;
+                AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                return ErroDefs.COMUNICADOR_ERRO;
             }
 
             }   

@@ -24,7 +24,7 @@ namespace NORDARIX.Operacoes
         protected override int ExecutarOperacao()
         {
             // Connect sits inside the outer try, so a throwing Conectar lands in the catch and
-            // returns 20736 rather than escaping. A connect failure returns the device code and
+            // returns ErroDefs.COMUNICADOR_ERRO rather than escaping. A connect failure returns the device code and
             // skips Desconectar.
             AtribuirTextoProgresso( "Aguarde...", 16689 );
             AtribuirProgressoMaximo(paginaFinal);
@@ -63,8 +63,8 @@ namespace NORDARIX.Operacoes
             {
                 AtribuirTextoProgresso("Não foi possível ler dados do equipamento.", 16436);
                 ExibirMensagemErro(ex);
-                AtribuirTextoErro("Erro no comunicador", 20736);
-                return 20736;
+                AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                return ErroDefs.COMUNICADOR_ERRO;
             }
            
         }

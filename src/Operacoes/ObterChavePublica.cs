@@ -20,7 +20,7 @@ namespace NORDARIX.Operacoes
 
         protected override int ExecutarOperacao()
         {
-            AtribuirTextoProgresso("Aguarde...", 16688);
+            AtribuirTextoProgresso("Aguarde...", ErroDefs.ERR_ESPERA_COMANDO);
             AtribuirProgressoMaximo(1);
 
             try
@@ -49,8 +49,8 @@ namespace NORDARIX.Operacoes
             {
                 AtribuirTextoProgresso("Não foi possível obter a chave pública do equipamento.", 16449);
                 ExibirMensagemErro(e);
-                AtribuirTextoErro("Erro no comunicador", 20736);
-                return 20736;
+                AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                return ErroDefs.COMUNICADOR_ERRO;
             }
         }
     }

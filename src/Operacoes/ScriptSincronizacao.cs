@@ -55,10 +55,10 @@ namespace NORDARIX.Operacoes
             {
                 AtribuirTextoProgresso("Não foi possível efetuar a coleta.", 16439);
                 ExibirMensagemErro(error);
-                AtribuirTextoErro("Erro no comunicador", 20736);
+                AtribuirTextoErro("Erro no comunicador", Defs.ErroDefs.COMUNICADOR_ERRO);
                 // Any failure, including script creation or drive access, reports the same error
                 // code.
-                return 20736;
+                return Defs.ErroDefs.COMUNICADOR_ERRO;
             }
         }
 

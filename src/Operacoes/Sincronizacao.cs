@@ -33,26 +33,27 @@ namespace NORDARIX.Operacoes
                 if (!File.Exists(arquivoRet))
                 {
                   
-                    // The user sees code 21505, but the method returns 20736 like every other
-                    // failure here.
-                    ExibirMensagemErro(21505);
+                    // The user sees ERRO_SINC_ARQ_NAO_ENCONTRADO, but the method returns
+                    // COMUNICADOR_ERRO like every other failure here.
+                    ExibirMensagemErro(RetornoDefs.ERRO_SINC_ARQ_NAO_ENCONTRADO);
 
                     AtribuirTextoProgresso(String.Format("Não foi possível sincronizar a base de dados para o REP nº {0}.",Comunicador.Instance.Parametros.NumeroSerie), 16440);
                     Comunicador.Instance.LogEventos.AdicionarErro(String.Format("Não foi possível sicronizar a base para o REP nº {0}. Arquivo não encontrado",Comunicador.Instance.Parametros.NumeroSerie));
-                    AtribuirTextoErro("Erro no comunicador", 20736);
-                    return 20736;
+                    AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                    return ErroDefs.COMUNICADOR_ERRO;
                 }
 
                 Sincronizador sincronizador = new Sincronizador();
                 
-                // Only 21504 counts as failure; any other result continues as success.
-                if (sincronizador.GerarBaseDados(File.Open(arquivoRet, FileMode.Open)) == 21504)
+                // Only ERRO_SINC_STREAM_INVALIDO counts as failure; any other result continues as
+                // success.
+                if (sincronizador.GerarBaseDados(File.Open(arquivoRet, FileMode.Open)) == RetornoDefs.ERRO_SINC_STREAM_INVALIDO)
                 {
-                    ExibirMensagemErro(21504);
+                    ExibirMensagemErro(RetornoDefs.ERRO_SINC_STREAM_INVALIDO);
                     AtribuirTextoProgresso(String.Format("Não foi possível sincronizar a base de dados para o REP nº {0}.", Comunicador.Instance.Parametros.NumeroSerie), 16441);
                     Comunicador.Instance.LogEventos.AdicionarErro("Não foi possível sicronizar a base de dados do comunicador.");
-                    AtribuirTextoErro("Erro no comunicador", 20736);
-                    return 20736;
+                    AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                    return ErroDefs.COMUNICADOR_ERRO;
                 }
 
                 // Progress maximum is 1, so this single increment fills the bar.
@@ -78,8 +79,8 @@ namespace NORDARIX.Operacoes
             {
                 AtribuirTextoProgresso( String.Format("Não foi possível sincronizar a base de dados para o REP nº {0}.", Comunicador.Instance.Parametros.NumeroSerie),16448);
                 ExibirMensagemErro(ex);
-                AtribuirTextoErro("Erro no comunicador", 20736);
-                return 20736;
+                AtribuirTextoErro("Erro no comunicador", ErroDefs.COMUNICADOR_ERRO);
+                return ErroDefs.COMUNICADOR_ERRO;
             }
            
         }

@@ -97,7 +97,7 @@ namespace NORDARIX.Protocolo
             byte[] assinatura = new byte[128];
 
             Protocolo.Pacote pacote = new Protocolo.Pacote();
-            pacote.Comando = 1;
+            pacote.Comando = (byte)emConstantes.LOGIN;
             pacote.TamDados = 137;
             Array.Copy(ConvertToBinaryCodedDecimal(false ,cpf.PadLeft(12, '0')), 0, pacote.Dados, 0, 6);
 
@@ -137,7 +137,7 @@ namespace NORDARIX.Protocolo
         {
             Protocolo.Pacote pacote = new Protocolo.Pacote();
             pacote.Comando = 4;
-            pacote.TamDados = 264;
+            pacote.TamDados = ProtocoloDefs.SIZE_OF_TEMPREGADOR;
             pacote.Dados[0] = (byte)Convert.ToInt16(emp.TipoIdentificador);
             Array.Copy(ConvertToBinaryCodedDecimal(false, emp.CpfCnpj.PadLeft(14, '0')), 0, pacote.Dados, 1, 7);
             Array.Copy(ConvertToBinaryCodedDecimal(false, emp.Cei.PadLeft(12, '0')), 0, pacote.Dados, 8, 6);
@@ -151,7 +151,7 @@ namespace NORDARIX.Protocolo
         {
             Protocolo.Pacote pacote = new Protocolo.Pacote();
             pacote.Comando = 7;
-            pacote.TamDados = 75;
+            pacote.TamDados = ProtocoloDefs.SIZE_OF_TFUNCIONARIO;
 
             String valorSemUso = "0";
 
@@ -168,7 +168,7 @@ namespace NORDARIX.Protocolo
         {
             Protocolo.Pacote pacote = new Protocolo.Pacote();
             pacote.Comando = 32;
-            pacote.TamDados = 75;
+            pacote.TamDados = ProtocoloDefs.SIZE_OF_TFUNCIONARIO;
 
             String valorSemUso = "0";
 
@@ -185,7 +185,7 @@ namespace NORDARIX.Protocolo
         {
             Protocolo.Pacote pacote = new Protocolo.Pacote();
             pacote.Comando = 8;
-            pacote.TamDados = 75;
+            pacote.TamDados = ProtocoloDefs.SIZE_OF_TFUNCIONARIO;
 
             String valorSemUso = "0";
 
@@ -384,7 +384,7 @@ namespace NORDARIX.Protocolo
 
             pacote.Dados[0] = (byte)(config.HabilitaTeclado ? 1 : 0);
             pacote.Dados[1] = (byte)(config.FreeScan ? 1 : 0);
-            pacote.Dados[2] = (byte)config.TipoCodificacaoCracha;
+            pacote.Dados[2] = config.TipoCodificacaoCracha;
             byte[] mascaraCracha = StringToByteArray(config.MascaraCracha.PadLeft(12, '0'));
             Array.Copy(mascaraCracha, 0, pacote.Dados, 3, 12);
             
