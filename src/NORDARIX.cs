@@ -96,9 +96,9 @@ namespace NORDARIX
             logEventos = new Log();
             seguranca = new Operacoes.SegurancaCriptografica();
             
-            string ModeEdit = "";
-            Util.verificaArquivoModoWeb("modoSalvamento", ref ModeEdit);
-            modoWebIncremental = ModeEdit.Equals("incremental", System.StringComparison.InvariantCultureIgnoreCase);
+            string modoSalvamento = "";
+            Util.verificaArquivoModoWeb("modoSalvamento", ref modoSalvamento);
+            modoWebIncremental = modoSalvamento.Equals("incremental", System.StringComparison.InvariantCultureIgnoreCase);
         }
 
         public Configuracoes Configuracoes
@@ -284,9 +284,9 @@ namespace NORDARIX
             }
 
 
-            var atualiaDados = new AtualizaEquipamento(configurarLeitores, false);
+            var atualizaDados = new AtualizaEquipamento(configurarLeitores, false);
             // Unlike the other operations, this one hands the caller's ModoUSB to Executar.
-            return atualiaDados.Executar(parametros.ModoUSB, parametros.ModoOculto);
+            return atualizaDados.Executar(parametros.ModoUSB, parametros.ModoOculto);
         }
 
         /// <summary>
@@ -362,14 +362,14 @@ namespace NORDARIX
         {
             Lista_PIS_QuantBiometrias = new KeyValuePair<string, string>[0];
             List<Funcionario> lista;
-            List<KeyValuePair<string, string>> lista2 = new List<KeyValuePair<string, string>>();
+            List<KeyValuePair<string, string>> listaPIS = new List<KeyValuePair<string, string>>();
             int retorno = grIndividualBio.listarUsuarios(out lista, false);
             if (retorno != RetornoDefs.RETORNO_OK)
                 return retorno;
             foreach (Funcionario funcionario in lista)
                 if (funcionario.Pis.Substring(0,2)!="FF")
-                   lista2.Add(new KeyValuePair<string, string>(funcionario.Pis, funcionario.IdsBiometricos.Count.ToString()));
-            Lista_PIS_QuantBiometrias = lista2.ToArray();
+                   listaPIS.Add(new KeyValuePair<string, string>(funcionario.Pis, funcionario.IdsBiometricos.Count.ToString()));
+            Lista_PIS_QuantBiometrias = listaPIS.ToArray();
             return RetornoDefs.RETORNO_OK;
         }
 

@@ -368,15 +368,15 @@ namespace NORDARIX.Atualizacao
 
             int localParametro = LocalizarItem("MascaraCracha");
             j = 0;
-            int num = 0;
+            int posicao = 0;
             // Encoding: the letter is kept and the position is lowered by one and written as one
             // hex-like digit. For example, "D05" becomes "D4" and "D12" becomes "DB". Positions
             // outside 2 to 14, such as "D01" or "000", become "00".
             while (j < MascaraLida.Length)
             {
                 campo = MascaraLida.Substring(j, 3);
-                num = System.Convert.ToInt16(campo.Substring(1, 2));
-                if (num < 2 || num > 14)
+                posicao = System.Convert.ToInt16(campo.Substring(1, 2));
+                if (posicao < 2 || posicao > 14)
                 {
                     // Appends to the stored value, so it must start empty for the length check
                     // below to see exactly 12 pairs.
@@ -386,7 +386,7 @@ namespace NORDARIX.Atualizacao
                 }
 
                 parametros[localParametro].ValorLidoArquivo += campo.Substring(0, 1);
-                switch (num)
+                switch (posicao)
                 {
                     case 11:
                         parametros[localParametro].ValorLidoArquivo += "A";
@@ -401,7 +401,7 @@ namespace NORDARIX.Atualizacao
                         parametros[localParametro].ValorLidoArquivo += "D";
                         break;
                     default:
-                        parametros[localParametro].ValorLidoArquivo += (num - 1).ToString();
+                        parametros[localParametro].ValorLidoArquivo += (posicao - 1).ToString();
                         break;
                 }
                 j += 3;

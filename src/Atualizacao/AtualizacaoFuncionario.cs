@@ -150,16 +150,16 @@ namespace NORDARIX.Atualizacao
 
                 //Passo 2: ordenar por cracha e veriricar se não há cracha repetido
                 linhasArquivo.OrdenacaoCracha();
-                long lastCRacha;
-                long crtCracha;
+                long valorAnterior;
+                long valorAtual;
                 for (int i = 0; i < linhasArquivo.Count() - 1; i++)
                 {
                     // After sorting, equal badges sit next to each other, so only neighbours are
                     // compared. The comparison uses the last 12 of the 16 badge digits (offset 4).
                     // For example, "0000123456789012" compares as 123456789012.
-                    lastCRacha = long.Parse(linhasArquivo[i].ValorLidoArquivo.Substring(4, 12));
-                    crtCracha = long.Parse(linhasArquivo[i + 1].ValorLidoArquivo.Substring(4, 12));
-                    if (Object.Equals(lastCRacha,crtCracha))
+                    valorAnterior = long.Parse(linhasArquivo[i].ValorLidoArquivo.Substring(4, 12));
+                    valorAtual = long.Parse(linhasArquivo[i + 1].ValorLidoArquivo.Substring(4, 12));
+                    if (Object.Equals(valorAnterior,valorAtual))
                     {
                         Comunicador.Instance.LogEventos.AdicionarErro(String.Format("O arquivo {0} esta inválido: Motivo: O cracha {1} esta repetido. ", arquivo, linhasArquivo[i].ValorLidoArquivo.Substring(0, 16)));
                         return false;
@@ -171,9 +171,9 @@ namespace NORDARIX.Atualizacao
                 for (int i = 0; i < linhasArquivo.Count() - 1; i++)
                 {
                     // The PIS starts at offset 17, after the 16-digit badge and its semicolon.
-                    lastCRacha = long.Parse(linhasArquivo[i].ValorLidoArquivo.Substring(17, 12));
-                    crtCracha = long.Parse(linhasArquivo[i + 1].ValorLidoArquivo.Substring(17, 12));
-                    if (Object.Equals(lastCRacha, crtCracha))
+                    valorAnterior = long.Parse(linhasArquivo[i].ValorLidoArquivo.Substring(17, 12));
+                    valorAtual = long.Parse(linhasArquivo[i + 1].ValorLidoArquivo.Substring(17, 12));
+                    if (Object.Equals(valorAnterior, valorAtual))
                     {
                         Comunicador.Instance.LogEventos.AdicionarErro(String.Format("O arquivo {0} esta inválido: Motivo: O pis {1} esta repetido. ", arquivo, linhasArquivo[i].ValorLidoArquivo.Substring(17, 12)));
                         return false;
@@ -208,7 +208,7 @@ namespace NORDARIX.Atualizacao
             return true;
         }
 
-        private bool Pis(string pis)
+        private bool PISValido(string pis)
         {
             int[] pesos = new int[] { 3, 2, 9, 8, 7, 6, 5, 4, 3, 2 };
             if (pis.Trim().Length == 0)

@@ -196,19 +196,19 @@ namespace NORDARIX.Atualizacao
                     return false;
                 }
 
-                String sCrachaFleixX = rowA["Cracha"].ToString();
+                String crachaA = rowA["Cracha"].ToString();
                 // A badge longer than 12 is compared by its 12 characters from position 4, so a
                 // 16-character badge drops its first four; one of 13 to 15 characters throws and
                 // compares as different.
-                if (sCrachaFleixX.Length > 12)
-                    sCrachaFleixX = sCrachaFleixX.Substring(4, 12);
+                if (crachaA.Length > 12)
+                    crachaA = crachaA.Substring(4, 12);
 
-                String sCrachaFleixY = rowB["Cracha"].ToString();
-                if (sCrachaFleixY.Length > 12)
-                    sCrachaFleixY = sCrachaFleixY.Substring(4, 12);
+                String crachaB = rowB["Cracha"].ToString();
+                if (crachaB.Length > 12)
+                    crachaB = crachaB.Substring(4, 12);
 
 
-                if (!sCrachaFleixX.Equals(sCrachaFleixY))
+                if (!crachaA.Equals(crachaB))
                 {
                     return false;
                 }

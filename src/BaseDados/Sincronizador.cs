@@ -97,15 +97,15 @@ namespace NORDARIX.BaseDados
 
             listaFuncionarios = new List<Funcionario>();
 
-            bool flag = false;
-            while (!flag)
+            bool fimLista = false;
+            while (!fimLista)
             {
                 Funcionario f = new Funcionario();
                 f.Pis = System.Text.RegularExpressions.Regex.Replace(BitConverter.ToString(br.ReadBytes(6)), "-", "").ToUpper();
                 // A short read at the end of the buffer gives an empty PIS, which also stops the
                 // loop.
-                flag = f.Pis.Equals(FIM_LISTA) || string.IsNullOrEmpty(f.Pis);
-                if (!flag)
+                fimLista = f.Pis.Equals(FIM_LISTA) || string.IsNullOrEmpty(f.Pis);
+                if (!fimLista)
                 {
                     f.Cracha = System.Text.RegularExpressions.Regex.Replace(BitConverter.ToString(br.ReadBytes(6)), "-", "");
                     for (int j = 0; j < 5; j++)
@@ -144,9 +144,9 @@ namespace NORDARIX.BaseDados
         /// padding bytes. A PIS starting with FF FF marks a free slot, and only 12 of its bytes are
         /// skipped.
         /// </summary>
-        private bool ObterListaResponsaveis(ref List<Funcionario> listaFuncionariosBiometricos, Stream resp, out int totalResposaveis, ref int totalDigitais)
+        private bool ObterListaResponsaveis(ref List<Funcionario> listaFuncionariosBiometricos, Stream resp, out int totalResponsaveis, ref int totalDigitais)
         {
-            totalResposaveis = 0;
+            totalResponsaveis = 0;
 
             int ret = this.ObterMemoria(resp, ref this.memoria);
 
@@ -173,13 +173,13 @@ namespace NORDARIX.BaseDados
                         // Both 0 and 0xFFFF mean no fingerprint is stored.
                         if (cod > 0 && cod != 0xFFFF)
                         {
-                            totalResposaveis++;
+                            totalResponsaveis++;
                             totalDigitais++;
                             e.IdsBiometricos.Add(cod);
                         }
                         if (e.IdsBiometricos.Count > 0)
                         {
-                            e.IsResposavel = true;
+                            e.IsResponsavel = true;
                             listaFuncionariosBiometricos.Add(e);
                         }
 
@@ -200,11 +200,11 @@ namespace NORDARIX.BaseDados
         /// Builds the list of users that have at least one fingerprint, and then appends
         /// supervisors from the second stream.
         /// </summary>
-        public bool ObterListaUsuariosBiometricos(Stream stream, Stream resp, ref List<Funcionario> listaFuncionariosBiometricos, out int totalDigitais, out int totalResposaveis)
+        public bool ObterListaUsuariosBiometricos(Stream stream, Stream resp, ref List<Funcionario> listaFuncionariosBiometricos, out int totalDigitais, out int totalResponsaveis)
         {
             int ret = ObterMemoria(stream, ref memoria);
             totalDigitais = 0;
-            totalResposaveis = 0;
+            totalResponsaveis = 0;
 
             if (ret != RetornoDefs.RETORNO_OK)
             {
@@ -223,16 +223,16 @@ namespace NORDARIX.BaseDados
                 // Each listed user's place in the table, which is also its name record's place.
                 List<int> posicoesTabela = new List<int>();
 
-                bool flag = false;
+                bool fimLista = false;
                 int cont = 0;
-                while (!flag)
+                while (!fimLista)
                 {
                     Funcionario f = new Funcionario();
                     cont++;
                     
                     f.Pis = System.Text.RegularExpressions.Regex.Replace(BitConverter.ToString(br.ReadBytes(6)), "-", "").ToUpper();
-                    flag = f.Pis.Equals(FIM_LISTA) || string.IsNullOrEmpty(f.Pis);
-                    if (!flag)
+                    fimLista = f.Pis.Equals(FIM_LISTA) || string.IsNullOrEmpty(f.Pis);
+                    if (!fimLista)
                     {
                         f.Cracha = System.Text.RegularExpressions.Regex.Replace(BitConverter.ToString(br.ReadBytes(6)), "-", "");
 
@@ -279,7 +279,7 @@ namespace NORDARIX.BaseDados
                 }
 
 
-                if (!this.ObterListaResponsaveis(ref listaFuncionariosBiometricos, resp, out totalResposaveis, ref totalDigitais))
+                if (!this.ObterListaResponsaveis(ref listaFuncionariosBiometricos, resp, out totalResponsaveis, ref totalDigitais))
                 {
                     return false;
                 }
@@ -345,11 +345,11 @@ namespace NORDARIX.BaseDados
             try
             {
                 MemoryStream mem = new MemoryStream();
-                BinaryWriter br = new BinaryWriter(mem);
+                BinaryWriter writer = new BinaryWriter(mem);
                 // The leading "0" and fixed-width fields make the header exactly 32 characters
                 // when the serial number has 17 characters.
-                string numeroSerie = String.Format("0{0:d2}{1:d2}{2:d2}{3:d2}{4:d2}{5:d4}{6}", DateTime.Now.Second, DateTime.Now.Minute, DateTime.Now.Hour, DateTime.Now.Day, DateTime.Now.Month, DateTime.Now.Year, Comunicador.Instance.Parametros.NumeroSerie);
-                br.Write(numeroSerie.ToCharArray());
+                string cabecalho = String.Format("0{0:d2}{1:d2}{2:d2}{3:d2}{4:d2}{5:d4}{6}", DateTime.Now.Second, DateTime.Now.Minute, DateTime.Now.Hour, DateTime.Now.Day, DateTime.Now.Month, DateTime.Now.Year, Comunicador.Instance.Parametros.NumeroSerie);
+                writer.Write(cabecalho.ToCharArray());
 
                 SortedList<string, Pacote> pacotes = CriarScriptSincronização();
                 foreach (KeyValuePair<string, Pacote> item in pacotes)
@@ -405,7 +405,7 @@ namespace NORDARIX.BaseDados
 
                    
 
-                    br.Write(pacoteUsr);
+                    writer.Write(pacoteUsr);
 
                     if ((passos % 10) == 0)
                     {
@@ -440,7 +440,7 @@ namespace NORDARIX.BaseDados
         /// <summary>
         /// Reads the supervisor page with the same 32-byte header format.
         /// </summary>
-        public bool ObterStremResponsavel(out MemoryStream stream)
+        public bool ObterStreamResponsavel(out MemoryStream stream)
         {
             byte[] pacoteUsr = null;
 
@@ -448,9 +448,9 @@ namespace NORDARIX.BaseDados
             try
             {
                 MemoryStream mem = new MemoryStream();
-                BinaryWriter br = new BinaryWriter(mem);
-                string numeroSerie = String.Format("0{0:d2}{1:d2}{2:d2}{3:d2}{4:d2}{5:d4}{6}", DateTime.Now.Second, DateTime.Now.Minute, DateTime.Now.Hour, DateTime.Now.Day, DateTime.Now.Month, DateTime.Now.Year, Comunicador.Instance.Parametros.NumeroSerie);
-                br.Write(numeroSerie.ToCharArray());
+                BinaryWriter writer = new BinaryWriter(mem);
+                string cabecalho = String.Format("0{0:d2}{1:d2}{2:d2}{3:d2}{4:d2}{5:d4}{6}", DateTime.Now.Second, DateTime.Now.Minute, DateTime.Now.Hour, DateTime.Now.Day, DateTime.Now.Month, DateTime.Now.Year, Comunicador.Instance.Parametros.NumeroSerie);
+                writer.Write(cabecalho.ToCharArray());
 
                 SortedList<string, Pacote> pacotes = CriarScriptSincronizaçãoResp();
 
@@ -459,7 +459,7 @@ namespace NORDARIX.BaseDados
                     PacoteResposta pctResposta = NORDARIX.NET.InterfaceNT.EnviarRequisicao(item.Value);
                     pacoteUsr = pctResposta.GetBufferPacote();                    
 
-                    br.Write(pacoteUsr);
+                    writer.Write(pacoteUsr);
                 }
 
                 mem.Flush();

@@ -24,10 +24,10 @@ namespace NORDARIX.Defs
         /// Construtor
         /// </summary>
         /// <param name="totalLinhasPermitida">quantidade de linhas que uma página de MRP terá</param>
-        /// <param name="posicaolMemoria">Posição que começa a próxima página, para poder ser anexada dentro do arquivo.</param>
-        public LinhasArquivo(int totalLinhasPermitida, int posicaolMemoria)
+        /// <param name="posicaoMemoria">Posição que começa a próxima página, para poder ser anexada dentro do arquivo.</param>
+        public LinhasArquivo(int totalLinhasPermitida, int posicaoMemoria)
         {
-            posicaoInicialPagina = posicaolMemoria;
+            posicaoInicialPagina = posicaoMemoria;
             totalLinhasPermitidas = totalLinhasPermitida;
             linhaArquivo = new List<LinhaArquivo>();
         }

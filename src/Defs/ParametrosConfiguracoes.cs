@@ -12,15 +12,15 @@ namespace NORDARIX.Defs
         private TipoParametro tipoParametroArquivo;
         internal delegate bool ValidaParametro(string valorParametro);
         private List<ValoresParametro> valores;
-        private ValidaParametro v;
+        private ValidaParametro validadores;
         /// <summary>
         /// Handlers are combined into one delegate; adding the same handler twice makes it run
         /// twice.
         /// </summary>
         public event ValidaParametro OnValidaParametro
         {
-            add => v += value;
-            remove => v -= value;
+            add => validadores += value;
+            remove => validadores -= value;
         }
         public ParametrosConfiguracoes() => valores = new List<ValoresParametro>();
         public string Nome { get => nome; set => nome = value; }
@@ -32,7 +32,7 @@ namespace NORDARIX.Defs
         /// With no handler attached this returns false, so every value is rejected. With several
         /// handlers, only the last one's result is returned.
         /// </summary>
-        public bool ValidarParametro(string valorParametro) => (v == null) ? false : v.Invoke(valorParametro);
+        public bool ValidarParametro(string valorParametro) => (validadores == null) ? false : validadores.Invoke(valorParametro);
         internal TipoParametro TipoParametroArquivo { get => tipoParametroArquivo; set => tipoParametroArquivo = value; }
         /// <summary>
         /// Builds a setting without adding it to any list. The section defaults to

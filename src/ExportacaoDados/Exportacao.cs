@@ -120,16 +120,16 @@ namespace NORDARIX.ExportacaoDados
                 {
                     caminhoArquivo += "\\";
                 }
-                String basedir1 = Path.GetFullPath(caminhoArquivo);
-                if (basedir1.Length > 3)
+                String diretorioBase = Path.GetFullPath(caminhoArquivo);
+                if (diretorioBase.Length > 3)
                 {
-                    if (!Directory.Exists(basedir1))
+                    if (!Directory.Exists(diretorioBase))
                     {
                         return false;
                     }
                     else
                     {
-                        if (!PermissaoEscrita(basedir1))
+                        if (!PermissaoEscrita(diretorioBase))
                         {
                             return false;
                         }

@@ -25,7 +25,7 @@ namespace NORDARIX.GB
         public const int TAM_REGISTRO_BIO = (TAM_DIGITAL + 2);  //Tamanho da digital + Status Secao(1Byte) + Leitor(1 Byte)
         private const int QTD_MAX_DIGITAIS = 5;
 
-        private string nomeDoAarquivoAberto = "";
+        private string nomeDoArquivoAberto = "";
 
         private BinaryWriter sw;
         private BinaryReader sr;
@@ -89,13 +89,13 @@ namespace NORDARIX.GB
         public static byte[] ConvertToBinaryCodedDecimal(bool isLittleEndian, string bcdString)
         {
             byte[] bcdBuffer = null;
-            bool flag = true;
+            bool sucesso = true;
             // A null or empty string fails here, so the regex below never sees null.
-            flag &= (false == string.IsNullOrEmpty(bcdString));
+            sucesso &= (false == string.IsNullOrEmpty(bcdString));
             // Only an even number of decimal digits is accepted, so "12345" or "12AB" is rejected
             // and every byte gets exactly two nibbles.
-            flag = flag && Regex.IsMatch(bcdString, "^([0-9]{2})+$");
-            if (flag)
+            sucesso = sucesso && Regex.IsMatch(bcdString, "^([0-9]{2})+$");
+            if (sucesso)
             {
                 char[] bcdBytes = bcdString.ToCharArray();
                 int bcdSize = bcdBytes.Length / 2;
@@ -306,7 +306,7 @@ namespace NORDARIX.GB
                 sw = new BinaryWriter(File.Open(nomeArquivo, FileMode.CreateNew), Encoding.GetEncoding(1252));
             }
 
-            nomeDoAarquivoAberto = nomeArquivo;
+            nomeDoArquivoAberto = nomeArquivo;
 
             // Counts are reset, so the caller must fill them in before GravarCabecalho.
             qtdResponsaveis = 0;
@@ -324,9 +324,9 @@ namespace NORDARIX.GB
         /// </summary>
         public void ApagarArquivo ()
         {
-            if (File.Exists(nomeDoAarquivoAberto))
+            if (File.Exists(nomeDoArquivoAberto))
             {
-                File.Delete(nomeDoAarquivoAberto);
+                File.Delete(nomeDoArquivoAberto);
             }
         }
 

@@ -44,10 +44,7 @@ namespace NORDARIX.Modelo
             set { utilizaLeitorBio = value; }
         }
 
-        /// <summary>
-        /// Spelled IsResposavel but backed by isResponsavel.
-        /// </summary>
-        public bool IsResposavel { 
+        public bool IsResponsavel { 
             get { return isResponsavel; } 
             set { isResponsavel = value; } 
         }

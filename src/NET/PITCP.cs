@@ -78,7 +78,7 @@ namespace NORDARIX.NET
                 // Builds a 15-character serial from fields 4 and 5: three characters from position
                 // 3 of field 4, "0", two from position 6, two from the start of field 5, "0", then
                 // six from position 2 of field 5.
-                string seriaElectronico = produto[4].Substring(3, 3) + "0" +
+                string serialEletronico = produto[4].Substring(3, 3) + "0" +
                         produto[4].Substring(6, 2) +
                         produto[5].Substring(0, 2) + "0" +
                         produto[5].Substring(2, 6);
@@ -87,7 +87,7 @@ namespace NORDARIX.NET
                 // comparable with the one above.
                 string numEquipamento = numeroEquipamento.Substring(2, 3) + "0" + numeroEquipamento.Substring(6, 4)
                                 + "0" + numeroEquipamento.Substring(11, 6);
-                return (numEquipamento.Equals(seriaElectronico));
+                return (numEquipamento.Equals(serialEletronico));
             }
             catch (Exception)
             {

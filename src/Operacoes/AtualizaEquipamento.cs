@@ -78,7 +78,7 @@ namespace NORDARIX.Operacoes
                     AtribuirProgresso(1);
                     return RetornoDefs.ERRO_DIRETORIOINVALIDO;
                 }
-                ret = TratarArquivoConfigurcao(caminhoArquivosAtualizacao, configurarLeitores, configurarModelo);
+                ret = TratarArquivoConfiguracao(caminhoArquivosAtualizacao, configurarLeitores, configurarModelo);
                 if (ret != RetornoDefs.RETORNO_OK)
                 {
                     AtribuirTextoProgresso("Falha ao atualizar o arquivo de configuração", 16390);
@@ -418,7 +418,7 @@ namespace NORDARIX.Operacoes
             return ret;
         }
         
-        private int TratarArquivoConfigurcao(String caminhoArquivosAtualizacao, bool configurarLeitores, bool configurarModelo)
+        private int TratarArquivoConfiguracao(String caminhoArquivosAtualizacao, bool configurarLeitores, bool configurarModelo)
         {
             String caminhoNomeArquivo = Util.PutSlash(caminhoArquivosAtualizacao) + "ConfiguracaoREP.ini";
 

@@ -111,17 +111,17 @@ namespace NORDARIX.Operacoes
 
                 try {
                     string linha;
-                    foreach (Funcionario tabelaFuncionarios in lista) {
-                        if (tabelaFuncionarios.Pis.Substring(0,2) != "FF")
+                    foreach (Funcionario funcionario in lista) {
+                        if (funcionario.Pis.Substring(0,2) != "FF")
                         {
 
                             linha = "";
                             // PadLeft and PadRight only add characters. A longer value makes the
                             // line exceed 86 characters and fail import validation.
-                            linha += (tabelaFuncionarios.Cracha).PadLeft(16, '0') + ";";
-                            linha += (tabelaFuncionarios.Pis).PadLeft(12, '0') + ";";
-                            linha += tabelaFuncionarios.Nome.PadRight(52, ' ') + ";";
-                            linha += (tabelaFuncionarios.UtilizaLeitorBio ? "SIM" : "NAO");
+                            linha += (funcionario.Cracha).PadLeft(16, '0') + ";";
+                            linha += (funcionario.Pis).PadLeft(12, '0') + ";";
+                            linha += funcionario.Nome.PadRight(52, ' ') + ";";
+                            linha += (funcionario.UtilizaLeitorBio ? "SIM" : "NAO");
                             writerBancoDados.WriteLine(linha);
                         }
                     }

@@ -276,7 +276,7 @@ namespace NORDARIX.Operacoes
                         return false;
                     }
 
-                    if (!sincronizador.ObterStremResponsavel(out stmResponsaveis))
+                    if (!sincronizador.ObterStreamResponsavel(out stmResponsaveis))
                     {
                         AtribuirTextoProgresso("Não foi possível carregar a lista de responsáveis.", 16420);
                         return false;
@@ -385,13 +385,13 @@ namespace NORDARIX.Operacoes
         private Boolean LerDigitaisArquivoGravarREP(String caminhoNomeArquivo)
         {
             this.totalAlerta = 0;
-            int erroSequencial = 0;
+            int totalDigitaisLidas = 0;
             int erroCode = 0;
 
             try
             {
                 Boolean erro = false;
-                Boolean loopInterno = false;
+                Boolean fimArquivo = false;
                 AtribuirTextoProgresso("Restaurando backup de digitais.", 16663);
 
                 Biometria arquivoBiometrico = new Biometria();
@@ -416,14 +416,14 @@ namespace NORDARIX.Operacoes
                     }
                     //<<<
                     //>>>Grava as digitais dos FUNCIONÁRIOS no arquivo.
-                    if (!this.GravarRegistroBioFuncionariosREP(ref erroSequencial, ref loopInterno, arquivoBiometrico, out erroCode))
+                    if (!this.GravarRegistroBioFuncionariosREP(ref totalDigitaisLidas, ref fimArquivo, arquivoBiometrico, out erroCode))
                     {
                         erro = true;
                         return false;
                     }
                     //<<<
                     //>>>Grava as digitais dos RESPONSÁVEIS no arquivo.
-                    if (!this.GravarRegistroBioResponsaveis(ref erroSequencial, ref loopInterno, arquivoBiometrico, out erroCode))
+                    if (!this.GravarRegistroBioResponsaveis(ref totalDigitaisLidas, ref fimArquivo, arquivoBiometrico, out erroCode))
                     {
                         erro = true;
                         return false;

@@ -103,8 +103,8 @@ namespace NORDARIX.Operacoes
         /// </summary>
         public uint TotalComprovantes()
         {
-            uint num = (totalComprovantesImpressos != 0U && totalLinhasImpressas != 0U) ? totalLinhasImpressas / totalComprovantesImpressos : TAMANHO_MEDIO_COMPROVANTE;
-            return tamanhoBobinaEm_mm / (ALTURA_LINHA_COMPROVANTE * num);
+            uint linhasPorComprovante = (totalComprovantesImpressos != 0U && totalLinhasImpressas != 0U) ? totalLinhasImpressas / totalComprovantesImpressos : TAMANHO_MEDIO_COMPROVANTE;
+            return tamanhoBobinaEm_mm / (ALTURA_LINHA_COMPROVANTE * linhasPorComprovante);
         }
     }
 }

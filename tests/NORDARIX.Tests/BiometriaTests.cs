@@ -113,7 +113,7 @@ namespace NORDARIX.Tests
                     MemoryStream responsaveis;
                     Sincronizador sincronizador = new Sincronizador();
                     Assert.True(sincronizador.ObterStreamViaRede(out usuarios, true));
-                    Assert.True(sincronizador.ObterStremResponsavel(out responsaveis));
+                    Assert.True(sincronizador.ObterStreamResponsavel(out responsaveis));
                     List<Funcionario> lista = null;
                     int digitais;
                     int totalResponsaveis;
