@@ -111,8 +111,7 @@ namespace NORDARIX.Atualizacao
             }
             if (String.IsNullOrEmpty(valorParametro))
             {
-                string s = Convert.ToString(Convert.ToChar(0));
-                valorParametro = s;
+                valorParametro = Convert.ToString(Convert.ToChar(0));
             }
             if (valorParametro.Trim().Length > 8)
             {
@@ -182,7 +181,7 @@ namespace NORDARIX.Atualizacao
             }
             // The switch compares exactly, case included, so a value that matched only when
             // ignoring case (for example "ambos") falls into default and is rejected.
-            switch (parametros[localParametro].ValorLidoArquivo.ToString())
+            switch (parametros[localParametro].ValorLidoArquivo)
             {
                 case "NENHUM":
                     parametros[localParametro].ValorLidoArquivo = "0";
@@ -239,7 +238,7 @@ namespace NORDARIX.Atualizacao
                                                     "Valor inválido."));
                 return false;
             }
-            switch (parametros[localParametro].ValorLidoArquivo.ToString())
+            switch (parametros[localParametro].ValorLidoArquivo)
             {
                 case "NENHUM":
                     parametros[localParametro].ValorLidoArquivo = "0";
@@ -289,7 +288,7 @@ namespace NORDARIX.Atualizacao
                                                     "Valor inválido."));
                 return false;
             }
-            switch (parametros[localParametro].ValorLidoArquivo.ToString())
+            switch (parametros[localParametro].ValorLidoArquivo)
             {
                 case "25":
                 case "ABA":

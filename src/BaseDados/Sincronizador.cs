@@ -398,8 +398,7 @@ namespace NORDARIX.BaseDados
                         {
                             deveLerUsuario = true;
                             flagFim = true;
-                            double faltamRej = (cont * 12 * 53 )/ 256;
-                            contAntesFIM = (int)System.Math.Round(faltamRej);
+                            contAntesFIM = (cont * 12 * 53) / 256;
                         }
                     }
 

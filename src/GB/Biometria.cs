@@ -109,7 +109,7 @@ namespace NORDARIX.GB
                       // 0x12.
                       byte upperNibble = byte.Parse(bcdBytes[2 * (bcdSize - 1) - 2 * i].ToString());
                       byte lowerNibble = byte.Parse(bcdBytes[2 * (bcdSize - 1) - 2 * i + 1].ToString());
-                      bcdBuffer[i] = (byte)((byte)(upperNibble << 4) | lowerNibble);
+                      bcdBuffer[i] = (byte)((upperNibble << 4) | lowerNibble);
                    }
                 }
                 else
@@ -119,7 +119,7 @@ namespace NORDARIX.GB
                       // Keeps the digit order: "123456" becomes 0x12, 0x34, 0x56.
                       byte upperNibble = byte.Parse(bcdBytes[2 * i].ToString());
                       byte lowerNibble = byte.Parse(bcdBytes[2 * i + 1].ToString());
-                      bcdBuffer[i] = (byte)((byte)(upperNibble << 4) | lowerNibble);
+                      bcdBuffer[i] = (byte)((upperNibble << 4) | lowerNibble);
                    }
                 }
             }

@@ -68,8 +68,7 @@ namespace NORDARIX.LogEventos
                 String path = Path.GetDirectoryName(caminhoNomeLog);
                 if (String.IsNullOrEmpty(caminhoNomeLog) || !Directory.Exists(path))
                 {
-                    LogException ex = new LogException("O objeto de log não foi corretamente iniciado.");
-                    throw ex;
+                    throw new LogException("O objeto de log não foi corretamente iniciado.");
                 }
 
                 if (readFile)
@@ -249,11 +248,9 @@ namespace NORDARIX.LogEventos
             mtx.WaitOne();
             try
             {
-                // Before ConfigurarLog every message is silently dropped; the exception built here
-                // is never thrown.
+                // Before ConfigurarLog every message is silently dropped.
                 if (!logInicializado)
                 {
-                    LogException ex = new LogException("O Log não foi inicializado.");
                     return;
                 }
                 try
@@ -335,8 +332,7 @@ namespace NORDARIX.LogEventos
                     }
                     else
                     {
-                        LogException ex = new LogException("Não foi permitido efetuar gravações no arquivo de Log.");
-                        throw ex;
+                        throw new LogException("Não foi permitido efetuar gravações no arquivo de Log.");
                     }
                 }
                 catch

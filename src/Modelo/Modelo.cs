@@ -260,7 +260,7 @@ namespace NORDARIX.Modelo
                 for (i = 22; i < pacote.Dados.Length - 6; i++)
                 {
                     // Characters are stored shifted: bytes up to 95 get 32 added, higher ones 64.
-                    if (pacote.Dados[i] <= (byte)95)
+                    if (pacote.Dados[i] <= 95)
                         registro.Nome += Convert.ToChar(pacote.Dados[i] + 32);
                     else
                         registro.Nome += Convert.ToChar(pacote.Dados[i] + 64);
@@ -314,7 +314,7 @@ namespace NORDARIX.Modelo
                 int i;
                 for (i = 29; i < 179; i++)
                 {
-                    if (pacote.Dados[i] <= (byte)95)
+                    if (pacote.Dados[i] <= 95)
                         registro.RazaoSocial += Convert.ToChar(pacote.Dados[i] + 32);
                     else
                         registro.RazaoSocial += Convert.ToChar(pacote.Dados[i] + 64);
@@ -322,7 +322,7 @@ namespace NORDARIX.Modelo
                 registro.LocalPrestacao = "";
                 for (i = 179; i < 279; i++)
                 {
-                    if (pacote.Dados[i] <= (byte)95)
+                    if (pacote.Dados[i] <= 95)
                         registro.LocalPrestacao += Convert.ToChar(pacote.Dados[i] + 32);
                     else
                         registro.LocalPrestacao += Convert.ToChar(pacote.Dados[i] + 64);

@@ -143,10 +143,6 @@ namespace NORDARIX.NET
         public PacoteResposta EnviarRequisicao(NORDARIX.Protocolo.Pacote requisicao, int timeOut)
         {
             byte[] bytes = requisicao.GetBufferPacote();
-            string b = string.Empty;
-
-            foreach (byte bit in bytes)
-                b += bit.ToString("x2");
 
             streamDados.Write(bytes, 0, bytes.Length);
 

@@ -194,7 +194,7 @@ namespace NORDARIX.NET
                 // Tags the packet before sending, as EnviarRequisicao does for every request.
                 FactoryPacotes.GetTagPacote(pacote);             
 
-                PacoteResposta pacoteResposta = ClienteTCP.EnviarRequisicao(pacote, TIMEOUT_RESPOSTA);
+                ClienteTCP.EnviarRequisicao(pacote, TIMEOUT_RESPOSTA);
                 ClienteTCP.Desconectar();
                 clienteTCPObj = null;
 

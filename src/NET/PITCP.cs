@@ -273,8 +273,7 @@ namespace NORDARIX.NET
                             continue;
                         }
                     }
-                    PITCPInfo pitcpInfoAux = new PITCPInfo(m_remoteEP, infoModulo);
-                    pitcpInfo = pitcpInfoAux;
+                    pitcpInfo = new PITCPInfo(m_remoteEP, infoModulo);
                     return true;
                 }
                 return false;

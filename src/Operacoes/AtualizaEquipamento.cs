@@ -541,7 +541,6 @@ namespace NORDARIX.Operacoes
                     // below as a network failure.
                     foreach (KeyValuePair<String, Pacote> pct in scriptComandos)
                     {
-                        pacote = null;
                         pacote = InterfaceNT.EnviarRequisicao(pct.Value);
                         for (; ciclosMaximo > 0 && pct.Value.Comando != pacote.Comando; ciclosMaximo--, pacote = InterfaceNT.EnviarRequisicao(pct.Value));
 

@@ -43,7 +43,7 @@ namespace NORDARIX.Operacoes
                     }
 
                     AtribuirProgresso(5);
-                    AtribuirTextoProgresso(string.Format("A exportação foi realizada com sucesso."), ErroDefs.ERR_EXPORTACAO_REALIZADA);
+                    AtribuirTextoProgresso("A exportação foi realizada com sucesso.", ErroDefs.ERR_EXPORTACAO_REALIZADA);
                     return RetornoDefs.RETORNO_OK;
                 }
                 finally
@@ -105,7 +105,6 @@ namespace NORDARIX.Operacoes
             
             try
             {
-                int numeroCrachas = lista.Count;
                 // Overwrites the file rather than appending to it.
                 StreamWriter writerBancoDados = new StreamWriter(caminhoDestino,false, Encoding.GetEncoding(1252));
 
@@ -127,7 +126,7 @@ namespace NORDARIX.Operacoes
                     }
                 } finally {
 					if (writerBancoDados != null)
-						((IDisposable)writerBancoDados).Dispose();
+						writerBancoDados.Dispose();
 				}
             }catch {
                 return ErroDefs.ERR_CRIACAO_ARQUIVO;

@@ -744,7 +744,7 @@ namespace NORDARIX.Operacoes
                 totalFuncionarios = TOTAL_DIGITAIS_ARQUIVO_TESTE / regFuncionario.getDigitais().Count;
                 indice = 1;
 
-                arquivoBiometrico.QtdDigitais             = (ushort) TOTAL_DIGITAIS_ARQUIVO_TESTE;
+                arquivoBiometrico.QtdDigitais             = TOTAL_DIGITAIS_ARQUIVO_TESTE;
                 arquivoBiometrico.QtdDigitaisPorFuncionario= 5;
                 arquivoBiometrico.QtdFuncionarios         = (ushort) totalFuncionarios;
                 arquivoBiometrico.QtdResponsaveis         = 0;

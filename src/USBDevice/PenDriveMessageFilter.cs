@@ -27,10 +27,10 @@ namespace NORDARIX.USBDevice {
                 // Every case is empty, so the event type is matched but nothing acts on it.
                 switch (result.ToInt32())
                 {
-                    case (int)DBT_DEVICEARRIVAL:
+                    case DBT_DEVICEARRIVAL:
                         break;
 
-                    case (int)DBT_DEVICEQUERYREMOVE:
+                    case DBT_DEVICEQUERYREMOVE:
                         break;
 
                     case 32770:
@@ -39,7 +39,7 @@ namespace NORDARIX.USBDevice {
                     case 32771:
                         break;
 
-                    case (int)DBT_DEVICEREMOVECOMPLETE:
+                    case DBT_DEVICEREMOVECOMPLETE:
                         break;
                 }
 

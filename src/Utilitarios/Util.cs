@@ -198,7 +198,6 @@ namespace NORDARIX.Utilitarios
                 }
                 // Path.GetDirectoryName throws on an invalid path and is caught below as false.
                 // A folder is given with its trailing separator, so its directory is itself.
-                DirectoryInfo System = new DirectoryInfo(diretorio); 
                 if (!Directory.Exists(diretorio))
                 {
                     logEventos.AdicionarErro(String.Format("O diretório, {0}, não foi localizado.", caminhoNomeArquivo));
@@ -376,7 +375,7 @@ namespace NORDARIX.Utilitarios
                 return false;
 
             // 12 digits: 11 weighted digits followed by one check digit.
-            if (outraCei.ToString().Length != 12)
+            if (outraCei.Length != 12)
                 return false;
 
             var i = 0;
