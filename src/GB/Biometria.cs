@@ -23,7 +23,7 @@ namespace NORDARIX.GB
         /// reader byte.
         /// </summary>
         public const int TAM_REGISTRO_BIO = (TAM_DIGITAL + 2);  //Tamanho da digital + Status Secao(1Byte) + Leitor(1 Byte)
-        private const int QTD_MAX_DIGITAIS = 5;
+        public const int QTD_MAX_DIGITAIS = 5;
 
         private string nomeDoArquivoAberto = "";
 

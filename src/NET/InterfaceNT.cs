@@ -70,7 +70,7 @@ namespace NORDARIX.NET
             string enderecoIP = Comunicador.Instance.Parametros.EnderecoIP;
             string porta = Comunicador.Instance.Parametros.PortaComunicacao;
             Int32 porta_inteiro;
-            string ativacao = Comunicador.Instance.Parametros.SenhaDados;
+            string senha = Comunicador.Instance.Parametros.SenhaDados;
             string cpf = Comunicador.Instance.Parametros.CPF;
 
             try
@@ -100,7 +100,7 @@ namespace NORDARIX.NET
 
                 // The login packet is built before connecting but sent only after the greeting is
                 // checked.
-                pacoteLogin = FactoryPacotes.GetPacoteLogin(ativacao, cpf);
+                pacoteLogin = FactoryPacotes.GetPacoteLogin(senha, cpf);
                
                 
 

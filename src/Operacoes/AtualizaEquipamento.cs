@@ -132,8 +132,8 @@ namespace NORDARIX.Operacoes
                                 MessageBoxDefaultButton.Button2) == DialogResult.No)
                         {
                             AtribuirTextoProgresso("Atualização cancelada pelo usuário", 16400);
-                            ExibirMensagemErro(1);
-                            return 1;
+                            ExibirMensagemErro(RetornoDefs.RETORNO_CANCELADO);
+                            return RetornoDefs.RETORNO_CANCELADO;
                         }
                     }
                 }

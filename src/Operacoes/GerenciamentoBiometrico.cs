@@ -167,7 +167,7 @@ namespace NORDARIX.Operacoes
                     // The header is written before any record, using counts taken from the user
                     // list. Employees are the total minus the supervisors.
                     arquivoBio.QtdDigitais              = (ushort)this.totalDigitais;
-                    arquivoBio.QtdDigitaisPorFuncionario = 5;
+                    arquivoBio.QtdDigitaisPorFuncionario = Biometria.QTD_MAX_DIGITAIS;
                     arquivoBio.QtdFuncionarios          = (ushort)(listaFuncionariosBiometricos.Count - totalResponsaveis);
                     arquivoBio.QtdResponsaveis          = (ushort)(this.totalResponsaveis);
                     arquivoBio.TamanhoTemplate          = Biometria.TAM_DIGITAL;
@@ -745,7 +745,7 @@ namespace NORDARIX.Operacoes
                 indice = 1;
 
                 arquivoBiometrico.QtdDigitais             = TOTAL_DIGITAIS_ARQUIVO_TESTE;
-                arquivoBiometrico.QtdDigitaisPorFuncionario= 5;
+                arquivoBiometrico.QtdDigitaisPorFuncionario= Biometria.QTD_MAX_DIGITAIS;
                 arquivoBiometrico.QtdFuncionarios         = (ushort) totalFuncionarios;
                 arquivoBiometrico.QtdResponsaveis         = 0;
                 arquivoBiometrico.TamanhoTemplate         = Biometria.TAM_DIGITAL;
